@@ -1,0 +1,7 @@
+namespace TallaTec.Imports
+{
+    public sealed class KeePassMeta
+    {
+        public string EntryTemplatesGroup { get; set; }
+    }
+}

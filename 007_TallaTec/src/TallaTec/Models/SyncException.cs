@@ -1,0 +1,33 @@
+using System;
+namespace TallaTec.Models
+{
+    public class SyncException : Exception
+    {
+        public const int UNKNOWN_ERROR = 1;
+        public const int AUTHENTICATION_ERROR = 2;
+        public const int PASSWORDS_MISMATCH_ERROR = 3;
+        public const int DATABASE_NOT_FOUND_ERROR = 4;
+
+        public int Error { get; private set; }
+
+        public SyncException(Exception innerException = null) : base("", innerException)
+        {
+            Error = UNKNOWN_ERROR;
+        }
+
+        public SyncException(string message, Exception innerException = null) : base(message, innerException)
+        {
+            Error = UNKNOWN_ERROR;
+        }
+
+        public SyncException(int error, Exception innerException = null) : base("", innerException)
+        {
+            Error = error;
+        }
+
+        public SyncException(int error, string message) : base(message)
+        {
+            Error = error;
+        }
+    }
+}

@@ -1,0 +1,10 @@
+using System.Windows;
+
+namespace Theme.WPF.Themes
+{
+    public enum ThemeType
+    {
+        SoftDark,
+        LightTheme
+    }
+}
