@@ -4,7 +4,7 @@ using System.IO;
 using System.Security.Cryptography;
 using System.Text;
 
-namespace GDrive
+namespace TallaTec.Clouds
 {
     /// <summary>
     /// Serialises authorisation tokens to local storage and fetches them when required
@@ -60,6 +60,25 @@ namespace GDrive
             D.Func(storageName);
             // A missing file returns null rather than an empty array, so callers can tell "never
             // saved" apart from "saved empty".
+            byte[] storedData = LoadData(storageName, key);
+            if (storedData == null)
+            {
+                return null;
+            }
+
+            string line = Encoding.Unicode.GetString(storedData);
+            // StringSplitOptions.None keeps empty tokens, so their positions match what was saved;
+            // an empty stored string comes back as one empty element.
+            return line.Split(new string[] { EOL }, StringSplitOptions.None);
+        }
+
+        /// <summary>
+        /// Reads and decrypts the data of an authentication file; null when there is none
+        /// </summary>
+        /// <param name="storageName">Name of file containing the data</param>
+        /// <param name="key">Decryption key</param>
+        public static byte[] LoadData(string storageName, string key)
+        {
             string storagePath = GetStoragePath(storageName + ".auth");
             byte[] encryptedData = File.Exists(storagePath) ? File.ReadAllBytes(storagePath) : null;
             if (encryptedData == null)
@@ -72,12 +91,7 @@ namespace GDrive
             byte[] entropy = Encoding.Unicode.GetBytes(key);
             // Only the same Windows user can decrypt, because the data is bound to
             // DataProtectionScope.CurrentUser.
-            byte[] storedData = ProtectedData.Unprotect(encryptedData, entropy, DataProtectionScope.CurrentUser);
-
-            string line = Encoding.Unicode.GetString(storedData);
-            // StringSplitOptions.None keeps empty tokens, so their positions match what was saved;
-            // an empty stored string comes back as one empty element.
-            return line.Split(new string[] { EOL }, StringSplitOptions.None);
+            return ProtectedData.Unprotect(encryptedData, entropy, DataProtectionScope.CurrentUser);
         }
 
         /// <summary>

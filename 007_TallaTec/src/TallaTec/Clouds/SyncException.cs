@@ -8,6 +8,10 @@ namespace TallaTec.Clouds
         public const int AUTHENTICATION_ERROR = 2;
         public const int PASSWORDS_MISMATCH_ERROR = 3;
         public const int DATABASE_NOT_FOUND_ERROR = 4;
+
+        // The drivers' names for the errors above.
+        public const int NO_INTERNET = UNKNOWN_ERROR;
+        public const int WRONG_CREDENTIALS = AUTHENTICATION_ERROR;
         
         public int Error { get; private set; }
 

@@ -183,7 +183,7 @@ namespace TallaTec.Database
             else
             {
                 task.Run();
-                return false;
+                return IsLoaded;
             }
         }
 

@@ -6,7 +6,7 @@ using System.Globalization;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using Windows.Services.Store;
-using static TallaTec.Support.ObservableUtils;
+using static TallaTec.Support.NotifyUtils;
 
 namespace TallaTec.Models {
     public class PremiumModel {
@@ -85,7 +85,7 @@ namespace TallaTec.Models {
                 Properties.Settings.Default.Premium = purchased;
                 Properties.Settings.Default.Save();
 
-                NotifyUpdateAsync(StateChanged);
+                Async(StateChanged);
             }
         }
 

@@ -11,7 +11,7 @@ namespace TallaTec.Properties {
 
     using TallaTec.Database;
     using TallaTec.Support;
-    using Windows.Storage;
+    using global::Windows.Storage;
 
     [GeneratedCode("Microsoft.VisualStudio.Editors.SettingsDesigner.SettingsSingleFileGenerator", "17.8.0.0")]
     internal sealed class Settings : ApplicationSettingsBase {
@@ -337,6 +337,18 @@ namespace TallaTec.Properties {
             }
             set {
                 this["CheckForUpdatesAtStartup"] = value;
+            }
+        }
+
+        [UserScopedSetting()]
+        [DebuggerNonUserCode()]
+        [DefaultSettingValue("https://api.pwnedpasswords.com/range/")]
+        public string CompromisedPasswordsUrl {
+            get {
+                return ((string)(this["CompromisedPasswordsUrl"]));
+            }
+            set {
+                this["CompromisedPasswordsUrl"] = value;
             }
         }
 

@@ -15,7 +15,6 @@ using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
 using System.Windows;
-using DesktopBridge.Helpers;
 using Dropbox.Api;
 using Dropbox.Api.Files;
 using Dropbox.Api.Users;

@@ -18,7 +18,6 @@ using IO = System.IO;
 using TallaTec.Database;
 using TallaTec.Properties;
 using TallaTec.Support;
-using TallaTec.Xml;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -1,5 +1,5 @@
 using System;
-using TallaTec.Models.Zxcvbn;
+using TallaTec.Zxcvbn;
 using TallaTec.Support;
 
 namespace TallaTec.Models.Zxcvbn
