@@ -7,6 +7,7 @@ using System.Windows.Controls;
 using TallaTec.Models;
 using TallaTec.Properties;
 using TallaTec.Strings;
+using WPFCustomMessageBox;
 
 namespace TallaTec
 {

@@ -7,6 +7,7 @@
 using System.Windows;
 using TallaTec.Models;
 using TallaTec.Strings;
+using WPFCustomMessageBox;
 
 namespace TallaTec
 {

@@ -13,6 +13,7 @@ using System.Windows;
 using System.Windows.Input;
 using TallaTec.Models;
 using TallaTec.Strings;
+using WPFCustomMessageBox;
 
 namespace TallaTec
 {

@@ -9,6 +9,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using TallaTec.Strings;
+using WPFCustomMessageBox;
 
 namespace TallaTec
 {

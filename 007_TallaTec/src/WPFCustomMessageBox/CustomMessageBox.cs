@@ -7,7 +7,7 @@
  */
 using System.Windows;
 
-namespace TallaTec
+namespace WPFCustomMessageBox
 {
     public static class CustomMessageBox
     {
@@ -161,6 +161,62 @@ namespace TallaTec
             {
                 YesButtonText = yesButtonText,
                 NoButtonText = noButtonText,
+                CancelButtonText = cancelButtonText
+            };
+
+            msgbox.ShowDialog();
+            return msgbox.Result;
+        }
+
+        public static MessageBoxResult Show(Window owner, string messageBoxText, string caption, MessageBoxButton button,
+            MessageBoxImage icon)
+        {
+            CustomMessageBoxWindow msgbox = new CustomMessageBoxWindow(messageBoxText, caption, button, icon)
+            {
+                Owner = owner
+            };
+            msgbox.ShowDialog();
+            return msgbox.Result;
+        }
+
+        public static MessageBoxResult ShowOKCancel(Window owner, string messageBoxText, string caption,
+            string okButtonText, string cancelButtonText, MessageBoxImage icon)
+        {
+            CustomMessageBoxWindow msgbox = new CustomMessageBoxWindow(messageBoxText, caption,
+                MessageBoxButton.OKCancel, icon)
+            { Owner = owner, OkButtonText = okButtonText, CancelButtonText = cancelButtonText };
+
+            msgbox.ShowDialog();
+            return msgbox.Result;
+        }
+
+        public static MessageBoxResult ShowYesNoCancel(Window owner, string messageBoxText, string caption,
+            string yesButtonText, string noButtonText, string cancelButtonText, MessageBoxImage icon)
+        {
+            CustomMessageBoxWindow msgbox = new CustomMessageBoxWindow(messageBoxText, caption,
+                MessageBoxButton.YesNoCancel, icon)
+            {
+                Owner = owner,
+                YesButtonText = yesButtonText,
+                NoButtonText = noButtonText,
+                CancelButtonText = cancelButtonText
+            };
+
+            msgbox.ShowDialog();
+            return msgbox.Result;
+        }
+
+        public static MessageBoxResult ShowYesNoExtraCancel(Window owner, string messageBoxText, string caption,
+            string yesButtonText, string noButtonText, string extraButtonText, string cancelButtonText,
+            MessageBoxImage icon)
+        {
+            CustomMessageBoxWindow msgbox = new CustomMessageBoxWindow(messageBoxText, caption,
+                CustomMessageBoxButton.YesNoExtraCancel, icon)
+            {
+                Owner = owner,
+                YesButtonText = yesButtonText,
+                NoButtonText = noButtonText,
+                ExtraButtonText = extraButtonText,
                 CancelButtonText = cancelButtonText
             };
 
