@@ -3,7 +3,7 @@
  * card per line with the web_site symbol and the colour green. No header line is skipped, so a
  * header row in the file is imported as a card like any other.
  */
-using TallaTec.Models;
+using TallaTec.Database.Xml;
 using System;
 using System.IO;
 using System.Text;

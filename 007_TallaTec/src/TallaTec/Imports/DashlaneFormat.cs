@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Text;
 using Microsoft.VisualBasic.FileIO;
-using TallaTec.Models;
+using TallaTec.Database.Xml;
 using TallaTec.Strings;
 
 namespace TallaTec.Imports

@@ -20,6 +20,7 @@ namespace TallaTec.Imports
         {
             Log.Func();
             _labelIds.Clear();
+            _colors.Clear();
             _cardBuilders.Clear();
         }
 
@@ -111,6 +112,16 @@ namespace TallaTec.Imports
             }
         }
 
+        // One colour per folder, the same for every card in it.
+        private string GetColor(int parentId)
+        {
+            if (!_colors.ContainsKey(parentId))
+            {
+                _colors.Add(parentId, GetNextColor());
+            }
+            return _colors[parentId];
+        }
+
         // https://stackoverflow.com/a/19275742
         private static DateTime ToDateTime(string value)
         {
@@ -161,6 +172,7 @@ namespace TallaTec.Imports
         private const string EXPORT_INSTRUCTION = "- Start Kuffs Password Safe for Windows on your computer (get if from www.kuffs.co.uk)\r\n- Enter your password and log in\r\n- Select 'Export' in the drop-down menu\r\n- Choose XML format\r\n- Save the resulting XML file";
 
         private readonly Dictionary<int, int> _labelIds = new Dictionary<int, int>();
+        private readonly Dictionary<int, string> _colors = new Dictionary<int, string>();
         private readonly Dictionary<int, XCard.Builder> _cardBuilders = new Dictionary<int, XCard.Builder>();
 
         private static readonly string[] SYMBOLS =

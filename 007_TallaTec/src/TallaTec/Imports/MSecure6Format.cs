@@ -1,6 +1,5 @@
 using Microsoft.VisualBasic.FileIO;
 using TallaTec.Database.Xml;
-using TallaTec.Models;
 using TallaTec.Strings;
 using TallaTec.Support;
 using System;

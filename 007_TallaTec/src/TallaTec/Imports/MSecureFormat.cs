@@ -5,7 +5,7 @@ using System.IO;
 using System.Text;
 using System.Threading;
 using Microsoft.VisualBasic.FileIO;
-using TallaTec.Models;
+using TallaTec.Database.Xml;
 
 namespace TallaTec.Imports
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using TallaTec.Models;
+using TallaTec.Database.Xml;
 using Microsoft.VisualBasic.FileIO;
 using System.IO;
 using System.Text;

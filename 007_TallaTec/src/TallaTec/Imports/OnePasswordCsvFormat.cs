@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using Microsoft.VisualBasic.FileIO;
-using TallaTec.Models;
+using TallaTec.Database.Xml;
 
 namespace TallaTec.Imports
 {

@@ -1,5 +1,5 @@
 using System;
-using TallaTec.Models;
+using TallaTec.Database.Xml;
 using Microsoft.VisualBasic.FileIO;
 using System.IO;
 using System.Text;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using HtmlAgilityKit = HtmlAgilityPack;
-using TallaTec.Models;
+using TallaTec.Database.Xml;
 
 // ReSharper disable CheckNamespace
 

@@ -1,5 +1,5 @@
 using Microsoft.VisualBasic.FileIO;
-using TallaTec.Models;
+using TallaTec.Database.Xml;
 using System;
 using System.Collections.Generic;
 using System.IO;

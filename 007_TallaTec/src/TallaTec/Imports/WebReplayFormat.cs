@@ -1,5 +1,5 @@
 using HtmlAgilityPack;
-using TallaTec.Models;
+using TallaTec.Database.Xml;
 using System.IO;
 
 namespace TallaTec.Imports

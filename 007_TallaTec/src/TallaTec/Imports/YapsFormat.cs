@@ -7,7 +7,7 @@
 using System;
 using System.IO;
 using System.Text;
-using TallaTec.Models;
+using TallaTec.Database.Xml;
 using TallaTec.Strings;
 
 namespace TallaTec.Imports
