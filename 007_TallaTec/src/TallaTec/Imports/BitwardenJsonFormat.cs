@@ -5,6 +5,7 @@ using TallaTec.Support;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 
 namespace TallaTec.Imports
@@ -113,7 +114,7 @@ namespace TallaTec.Imports
 			if (!string.IsNullOrEmpty(bwItem.folderId) && _folders.ContainsKey(bwItem.folderId))
 			{
 				var labelId = _folders[bwItem.folderId];
-				var color = GetCardColor(labelId.ToString());
+				var color = GetCardColor(_labelIds.FirstOrDefault(pair => pair.Value == labelId).Key);
 				builder.SetColor(color).ResetUseWebsiteIcon();
 				builder.AddLabel(labelId);
 			}

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 using Newtonsoft.Json;
 using TallaTec.Database.Xml;
@@ -78,7 +79,7 @@ namespace TallaTec.Imports
                     if (_folders.ContainsKey(uuid))
                     {
                         var labelId = _folders[uuid];
-                        var color = GetCardColor(labelId.ToString());
+                        var color = GetCardColor(_labelIds.FirstOrDefault(pair => pair.Value == labelId).Key);
 
                         builder.SetColor(color).ResetUseWebsiteIcon();
                         builder.AddLabel(labelId);
