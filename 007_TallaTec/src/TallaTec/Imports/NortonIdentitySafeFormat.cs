@@ -7,7 +7,7 @@ using System.Text;
 
 namespace TallaTec.Imports
 {
-    public class NortonIndentitySafeFormat : ImportFormat
+    public class NortonIdentitySafeFormat : ImportFormat
     {
         public override String Name
         {
@@ -145,9 +145,9 @@ namespace TallaTec.Imports
             }
         }
 
-        private const String NAME = "Norton Indentity Safe";
+        private const String NAME = "Norton Identity Safe";
         private const String DEFAULT_EXT = ".csv";
-        private const String EXPORT_INSTRUCTION = "- Open your Norton Indentity Safe Vault in a browser\r\n"
+        private const String EXPORT_INSTRUCTION = "- Open your Norton Identity Safe Vault in a browser\r\n"
             + "- Enter your password and log in\r\n"
             + "- Click on 'Vault Open' in the browser toolbar\r\n"
             + "- Select 'Settings' > 'Export' in the menu\r\n"
