@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Navigation;
-using TallaTec.Commands;
 using TallaTec.Imports;
 using TallaTec.Models;
 

@@ -5,7 +5,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using TallaTec.Imports;
-using TallaTec.Models;
+using TallaTec.Database;
+using TallaTec.Database.Xml;
 using TallaTec.Strings;
 
 namespace TallaTec {
@@ -31,8 +32,8 @@ namespace TallaTec {
 
       DataContext = _log;
 
-      ExportImportModel.Instance.ImportDatabaseCompleted += OnImportDatabaseCompleted;
-      ExportImportModel.Instance.ImportDatabaseFailed    += OnImportDatabaseFailed;
+      DatabaseManager.CurrentDatabaseModelProxy.ImportDatabaseCompleted += OnImportDatabaseCompleted;
+      DatabaseManager.CurrentDatabaseModelProxy.ImportDatabaseFailed    += OnImportDatabaseFailed;
     }
 
     void OnPageLoaded(object sender, RoutedEventArgs e) {
@@ -74,8 +75,8 @@ namespace TallaTec {
     void OnPageUnloaded(object sender, RoutedEventArgs e) {
       D.Func();
 
-      ExportImportModel.Instance.ImportDatabaseCompleted -= OnImportDatabaseCompleted;
-      ExportImportModel.Instance.ImportDatabaseFailed    -= OnImportDatabaseFailed;
+      DatabaseManager.CurrentDatabaseModelProxy.ImportDatabaseCompleted -= OnImportDatabaseCompleted;
+      DatabaseManager.CurrentDatabaseModelProxy.ImportDatabaseFailed    -= OnImportDatabaseFailed;
     }
 
     void OnConvertionLogged(string text) {
@@ -91,7 +92,7 @@ namespace TallaTec {
     void OnFinishButtonClick(object sender, RoutedEventArgs e) {
       D.Func();
 
-      ExportImportModel.Instance.ImportDatabase(_database);
+      DatabaseManager.CurrentDatabaseModel.ImportDatabase(_database);
       _finishButton.IsEnabled = false;
       Mouse.OverrideCursor    = Cursors.Wait;
     }
