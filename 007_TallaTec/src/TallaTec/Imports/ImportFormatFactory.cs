@@ -4,7 +4,7 @@ using TallaTec.Support;
 
 namespace TallaTec.Imports
 {
-    internal class ImportFormatFactory
+    public class ImportFormatFactory
     {
         private static readonly Lazy<ImportFormatFactory> LAZY =
             new Lazy<ImportFormatFactory>(() => new ImportFormatFactory());
