@@ -18,10 +18,11 @@ namespace TallaTec.Imports
     {
         private const int FIRST_USER_ID = 1000;
 
-        // Card colours handed out in turn, one for each label (folder, category) an import makes.
+        // Card colours handed out in turn, one for each label (folder, category) an import makes;
+        // "dark_green", the colour of cards outside any label, comes last.
         private static readonly string[] COLORS =
         {
-            "dark_green", "blue", "purple", "orange", "red", "teal", "brown", "green", "indigo", "pink", "gray"
+            "blue", "purple", "orange", "red", "teal", "brown", "green", "indigo", "pink", "dark_green"
         };
 
         // Field types guessed from words of a field's name (English or German), the first match winning;
