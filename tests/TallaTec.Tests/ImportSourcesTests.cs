@@ -1,37 +1,18 @@
-using System.IO;
 using System.Linq;
 using System.Text;
 using TallaTec.Database;
-using TallaTec.Database.Xml;
 using TallaTec.Imports;
 using Xunit;
-using static TallaTec.Tests.ProgramFixture;
 
 namespace TallaTec.Tests
 {
     /// <summary>
     /// The sources picked by name in the import wizard read an export of their vendor, written here,
-    /// and the wizard's Finish merges the cards and labels into a new main database.
+    /// through the wizard's steps (ImportTests.Import) into a new main database.
     /// </summary>
     [Collection("Program")]
     public class ImportSourcesTests
     {
-        private static Model Import(string source, string export)
-        {
-            var db = DatabaseManager.MainDatabaseModel;
-            db.DeleteDatabase();
-            db.CreateDatabase(Password("secret"));
-            Flush(db.Name);
-
-            var format = ImportFormatFactory.Instance.GetFormat(source);
-            format.Reset();
-            var scratch = new XDatabase();
-            format.Convert(scratch, new MemoryStream(Encoding.UTF8.GetBytes(export)), "export");
-            db.ImportDatabase(scratch);
-            Flush(db.Name);
-            return new Model(db);
-        }
-
         /// <summary>The cards but templates, by title: "Title [labels] type=value, ... #notes *(star) (note)".</summary>
         private static string[] Cards(Model model) => model.Cards.Where(c => !c.IsTemplate).OrderBy(c => c.Title)
             .Select(c => string.Join(" ", new[]
@@ -85,7 +66,8 @@ namespace TallaTec.Tests
             {"GitHub [] login=lea@example.com, one_time_password=otpauth://totp/GitHub:lea%40example.com?secret=JBSWY3DPEHPK3PXP&issuer=GitHub"})]
         public void EachSourceGivesTheCardsAndLabelsOfItsExport(string source, string export, string[] cards)
         {
-            Assert.Equal(cards, Cards(Import(source, export)));
+            var format = ImportFormatFactory.Instance.GetFormat(source);
+            Assert.Equal(cards, Cards(ImportTests.Import(format, ("export.csv", Encoding.UTF8.GetBytes(export)))));
         }
     }
 }
