@@ -4,10 +4,7 @@ using System.Windows.Controls;
 using Microsoft.Win32;
 using TallaTec.Clouds;
 using TallaTec.Database;
-using TallaTec.Locales;
-using TallaTec.Providers;
 using TallaTec.Support;
-using TallaTec.Ui.SettingsModels;
 using Timer = System.Threading.Timer;
 
 namespace TallaTec.Ui
