@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using TallaTec.Commands;
 using TallaTec.Models;
 using TallaTec.Properties;
 using TallaTec.Strings;
