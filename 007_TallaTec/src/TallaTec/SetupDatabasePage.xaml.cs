@@ -4,6 +4,8 @@ using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Navigation;
+using TallaTec.Clouds;
+using TallaTec.Database;
 using TallaTec.Models;
 using Microsoft.Win32;
 using TallaTec.Strings;
@@ -37,7 +39,7 @@ namespace TallaTec
             InitializeComponent();
             _isNextEnabled = false;
             DataContext = this;
-            CloudModel.Instance.SetCloud("none");
+            DatabaseManager.MainDatabaseModel.SetCloud(CloudFactory.NONE_NAME);
         }
 
         private void OnNextButtonClick(object sender, RoutedEventArgs e)
@@ -45,17 +47,18 @@ namespace TallaTec
             D.Func();
             if (_createNewDatabaseRadioButton.IsChecked == true) CreateNewDatabase();
             else if (_restoreDatabaseFromCloudRadioButton.IsChecked == true) RestoreDatabaseFromCloud();
+            else if (_restoreDatabaseFromFileRadioButton.IsChecked == true) RestoreDatabaseFromFile();
         }
 
         private void CreateNewDatabase()
         {
             D.Func();
-            CloudModel.Instance.EraseData();
+            DatabaseManager.MainDatabaseModel.Cloud.Reset();
             SetPasswordDialog dialog = new SetPasswordDialog();
             dialog.Owner = Window.GetWindow(this);
             dialog.Title = StringModel.GetString("set_password_title");
             if (dialog.ShowDialog() == true) {
-                DatabaseModel.Instance.CreateDatabase(dialog.Password);
+                DatabaseManager.MainDatabaseModel.CreateDatabase(dialog.Password);
                 Properties.Settings.Default.UiConfigureCloudSync = true;
                 SetupModel.Instance.UndoAll();
                 MessageBox.Show(StringModel.GetString("new_database_created_message") + "\n\n" + StringModel.GetString("password_restore_warning"), "TallaTec", MessageBoxButton.OK, MessageBoxImage.Information);
@@ -67,7 +70,7 @@ namespace TallaTec
         private void RestoreDatabaseFromCloud()
         {
             D.Func();
-            CloudModel.Instance.EraseData();
+            DatabaseManager.MainDatabaseModel.Cloud.Reset();
             RestoreDatabasePage page = new RestoreDatabasePage();
             NavigationService.Navigate(page);
         }
@@ -81,8 +84,8 @@ namespace TallaTec
             if (fd.ShowDialog() == true) {
                 if (DatabaseCipher.CheckFileMagic(fd.FileName)) {
                     if (MessageBox.Show(StringModel.GetString("confirm_restore_query"), "TallaTec", MessageBoxButton.OKCancel, MessageBoxImage.Question) == MessageBoxResult.OK) {
-                        BackupRestoreModel.Instance.RestoreDatabase(fd.FileName, false);
-                        if (DatabaseModel.Instance.DatabaseExists) {
+                        DatabaseManager.MainDatabaseModel.RestoreDatabase(fd.FileName, false);
+                        if (DatabaseManager.MainDatabaseModel.DatabaseExists) {
                             Properties.Settings.Default.UiConfigureCloudSync = true;
                             SetupModel.Instance.UndoAll();
                             WindowModel.Instance.Lock(false);

@@ -81,7 +81,7 @@ namespace TallaTec.Models
                     RecentModel.Instance.EraseData();
                     PasswordGenerator.Instance.EraseData();
                     CompromisedPasswordsModel.Instance.EraseData();
-                    SetupPlanModel.Instance.EraseData();
+                    SetupModel.Instance.EraseData();
                 }
                 catch (Exception e)
                 {

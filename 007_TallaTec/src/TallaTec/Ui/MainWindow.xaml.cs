@@ -145,7 +145,7 @@ namespace TallaTec.Ui
         {
             D.Func();
             
-            var dialog = new Dialogs.GoWindows10Dialog { Owner = this };
+            var dialog = new GoWindows10Dialog { Owner = this };
             dialog.ShowDialog();
         }
 
@@ -206,7 +206,7 @@ namespace TallaTec.Ui
                                                           MessageBoxButton.OKCancel, MessageBoxImage.Warning) ==
                 MessageBoxResult.OK)
             {
-                SetupPlanModel.Instance.SetTaskDone("cloud_sync_task", true);
+                SetupModel.Instance.SetTaskDone(SetupModel.CLOUD_SYNC_TASK, true);
                 OnConfigureCloudCommand(null, null);
             }
         }
@@ -348,7 +348,7 @@ namespace TallaTec.Ui
         {
             D.Func();
             
-            var dialog = new Dialogs.AddLabelDialog {
+            var dialog = new AddLabelDialog {
                 Owner = this,                                                
             };
 			
@@ -422,7 +422,7 @@ namespace TallaTec.Ui
         {
             D.Func();
             
-            var dialog = new Dialogs.ImportDialog {
+            var dialog = new ImportDialog {
                 Owner = this,                                                
             };
             dialog.ShowDialog();
@@ -522,7 +522,7 @@ namespace TallaTec.Ui
         {
             D.Func();
             
-            var dialog = new Dialogs.GeneratePasswordDialog {
+            var dialog = new GeneratePasswordDialog {
                 OkButton = StringModel.GetString("copy_command"),
                 Owner = this                                                
             };
@@ -538,7 +538,7 @@ namespace TallaTec.Ui
         {
             D.Func();
             
-            var dialog = new Dialogs.HistoryDialog {
+            var dialog = new HistoryDialog {
                 Values = PasswordGenerator.Instance.History,
                 Prompt = StringModel.GetString("passwords_prompt"),                                                
                 Owner = this                                                
@@ -578,7 +578,7 @@ namespace TallaTec.Ui
         {
             D.Func();
             
-            SetupPlanModel.Instance.IsShowPlan = true;
+            SetupModel.Instance.IsShowTasks = true;
         }
 
         private void OnOptionsCommand(object sender, ExecutedRoutedEventArgs e)
@@ -758,7 +758,7 @@ namespace TallaTec.Ui
         {
             D.Func();
             
-            var wnd = new Dialogs.PremiumDialog {
+            var wnd = new PremiumDialog {
                 Owner = this,                                                
                 };
             wnd.ShowDialog();
