@@ -1,33 +1,23 @@
 /*
- * Generates passwords, rates their strength, and rescoring stored cards whenever the model reports
- * updated data. Every random choice comes from a rejection-sampled cryptographic source. Memorable
- * passwords join dictionary words, a short number and one repeated separator. The other types mix
- * character alphabets and force each alphabet in at least once when the length allows. Strength
- * comes from a lazily built DBZxcvbn, which Init builds ahead of time. Scoring runs on a worker
- * task and saves its results back on the UI thread.
+ * Generates passwords and keeps those the user took in this session (History). Every random choice
+ * comes from a rejection-sampled cryptographic source. Memorable passwords join dictionary words (the
+ * English word list of the zxcvbn-core package), a short number and one repeated separator. The
+ * other types mix character alphabets and force each alphabet in at least once when the length
+ * allows. The symbol and separator alphabets are the user's (Settings), and ExcludeSimilarCharacters
+ * leaves out 1, l, I, 0, O and |. Strength rating and card scoring are PasswordStrengthModel's.
  */
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using System.Text;
-using System.Threading.Tasks;
-using TallaTec.Zxcvbn;
-using System.Windows;
-using System.Windows.Resources;
+using TallaTec.Properties;
 
 namespace TallaTec.Models
 {
-    public class PasswordModel
+    public class PasswordGenerator
     {
-        public class PasswordStrength
-        {
-            public int Score { get; set; }
-            public float Seconds { get; set; }
-        }
-
         private class SecureRandom
         {
             private readonly RNGCryptoServiceProvider _rng = new RNGCryptoServiceProvider();
@@ -70,53 +60,30 @@ namespace TallaTec.Models
         private const string CAPITALS_ALPHABET = "ABCDEFGHJKLMNPQRSTUVWXYZ";
         private const string SYMBOLS_ALPHABET = "@#$&*-+!?%^._:'\\/{}[]=()<>";
         private const string SEPARATOR_ALPHABET = "@#$&*-+!?%^.:\\/{}[]=()<>";
+        private const string SIMILAR_CHARACTERS = "1lI0O|";
 
-        private static PasswordModel _instance;
+        public static PasswordGenerator Instance { get; } = new PasswordGenerator();
 
-        public static PasswordModel Instance
-        {
-            get
-            {
-                if (_instance == null)
-                    _instance = new PasswordModel();
-
-                return _instance;
-            }
-        }
-
-		private DBZxcvbn _zxcvbn;
-
-		private DBZxcvbn Zxcvbn
-        {
-            // Synchronized so the warm-up task from Init and a strength check on another thread
-            // cannot both build an instance.
-            [MethodImpl(MethodImplOptions.Synchronized)]
-			get {
-				if (_zxcvbn == null)
-					_zxcvbn = new DBZxcvbn();
-
-				return _zxcvbn;
-			}
-		}
+        /// <summary>The passwords taken from the generator in this session, newest first.</summary>
+        public List<string> History { get; } = new List<string>();
 
 		private List<string> _dictionary;
 
 		/// <summary>
-		/// Loads the bundled word list once, on first use, skipping blank lines.
+		/// Loads the word list once, on first use: the words of zxcvbn-core's English list that are letters only.
 		/// </summary>
 		private List<string> Dictionary
 		{
 			get {
 				if (_dictionary == null) {
 					_dictionary = new List<string> ();
-					var uri = new Uri ("Resources/dictionary.txt", UriKind.Relative);
-					var info = Application.GetResourceStream (uri);
+					var info = typeof(global::Zxcvbn.Zxcvbn).Assembly.GetManifestResourceStream("zxcvbn-core.Dictionaries.english.lst");
 
-					using (var sr = new StreamReader (info.Stream, Encoding.UTF8)) {
+					using (var sr = new StreamReader (info, Encoding.UTF8)) {
 						String line;
 
 						while ((line = sr.ReadLine()) != null) {
-							if (line.Length == 0)
+							if (line.Length == 0 || !line.All(char.IsLetter))
 								continue;
 
 							_dictionary.Add (line);
@@ -129,116 +96,36 @@ namespace TallaTec.Models
 		}
 
 		private SecureRandom _random;
-		/// <summary>
-		/// Set when a scoring pass starts and cleared only in SaveScoredCards on the UI thread, so
-		/// data updates that arrive in the meantime start no second pass.
-		/// </summary>
-		private bool _isScoring;
 
-		private PasswordModel () 
+		private PasswordGenerator () 
 		{
             D.Func();
 
 			_random = new SecureRandom ();
-            Model.Instance.DataUpdated += OnModelDataUpdated;
 		}
 
-        public void Init()
+        public void AddToHistory(string password)
         {
             D.Func();
 
-            // Reading the property forces the costly DBZxcvbn construction to happen off the
-            // calling thread.
-            Task.Factory.StartNew(() => { Zxcvbn.GetHashCode(); }, TaskCreationOptions.LongRunning);
-        }
-
-		private void OnModelDataUpdated()
-		{
-            D.Func();
-			ScoreCards ();
-		}
-
-        public PasswordStrength GetPasswordStrength(string password)
-        {
-            D.Func();
-
-            var ret = new PasswordStrength();
-            // An empty password skips the estimator and reports a score of 0 and 0 seconds.
-            if (password.Length != 0)
+            if (!string.IsNullOrEmpty(password))
             {
-                var strength = Zxcvbn.PasswordStrength(password);
-                ret.Score = strength.score;
-                ret.Seconds = (float)strength.crackTime;
+                History.Remove(password);
+                History.Insert(0, password);
             }
-
-            return ret;
         }
 
-		private void ScoreCards()
-		{
+        public void ClearHistory()
+        {
             D.Func();
+            History.Clear();
+        }
 
-			if (!_isScoring)
-			{
-				_isScoring = true;
-				var root = MLabelFactory.CreateLabel (-1);
-				var cards = new XCardList (root, "", null);
-                D.Print(cards.Count + " cards");
-
-				// do scoring in another thread, use this thread to save scored values
-				Task.Run(() => {
-					var scoredCards = new List<XCard> ();
-
-					foreach (var card in cards)
-					{
-						if (card.HasUnscoredPasswords)
-						{
-							var newBuilder = new XCard.Builder (card);
-                            newBuilder.ScorePasswords();
-                            // The stamp goes up by one so that SaveScoredCards can tell whether
-                            // the stored card changed after this copy was taken; a stamp of 0
-                            // stays 0.
-                            scoredCards.Add(newBuilder.Build(card.TimeStamp == 0 ? 0 : card.TimeStamp + 1));
-						}
-					}
-                    D.Print(scoredCards.Count + " unscored cards");
-
-                    // save to UI thread
-                    Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
-                    {
-						SaveScoredCards (scoredCards);
-                    }));
-				});
-			}
-		}
-
-		private void SaveScoredCards(List<XCard> cards)
-		{
+        public void EraseData()
+        {
             D.Func();
-
-			if (cards.Count != 0)
-			{
-                Model.Instance.ExecuteTransaction(new Model.Transaction(() =>
-                    {
-                        // save only cards not changed since scoring started
-                        foreach (var scored in cards)
-                        {
-                            var current = Model.Instance.GetCard(scored.Id);
-                            // A card is saved only when its stored stamp is still below the scored
-                            // one, meaning it is no newer than the card that was scored; cards
-                            // deleted in the meantime are skipped.
-                            if(current != null && current.TimeStamp < scored.TimeStamp)
-                                Model.Instance.SaveCard(scored);
-                        }
-
-                        return true;
-                    }));
-
-                D.Print(cards.Count + " cards scored");
-			}
-
-			_isScoring = false;
-		}
+            History.Clear();
+        }
 
 		public string GetPassword(int length, int type)
 		{
@@ -263,7 +150,8 @@ namespace TallaTec.Models
 			var word = GetDictionaryWord (half);
 
 			// second half - a digit/separator combination
-			var separator = SEPARATOR_ALPHABET [_random.Next (SEPARATOR_ALPHABET.Length)];
+			var separators = Alphabet(Settings.Default.SeparatorAlphabet, SEPARATOR_ALPHABET);
+			var separator = separators [_random.Next (separators.Length)];
 
 			var wordLen = length < 10 ? 1 : 
 				length < 12 ? 2 :
@@ -317,7 +205,8 @@ namespace TallaTec.Models
 			var idx = 0;
 
 			while (idx < wordLength) {
-				var ch = ALL_NUMBERS_ALPHABET[_random.Next (ALL_NUMBERS_ALPHABET.Length)];
+				var numbers = Alphabet(ALL_NUMBERS_ALPHABET, ALL_NUMBERS_ALPHABET);
+				var ch = numbers[_random.Next (numbers.Length)];
 
 				// not first
 				if (ch == '0' && idx == 0)
@@ -372,17 +261,25 @@ namespace TallaTec.Models
 			switch (type) 
 			{
 				case LETTERS_AND_NUMBERS_TYPE:
-					return new string[] { LETTERS_ALPHABET, CAPITALS_ALPHABET, NUMBERS_ALPHABET };
+					return new string[] { Alphabet(LETTERS_ALPHABET, LETTERS_ALPHABET), Alphabet(CAPITALS_ALPHABET, CAPITALS_ALPHABET), Alphabet(NUMBERS_ALPHABET, NUMBERS_ALPHABET) };
 
 				case NUMBERS_ONLY_TYPE:
-					return new string[] { ALL_NUMBERS_ALPHABET };
+					return new string[] { Alphabet(ALL_NUMBERS_ALPHABET, ALL_NUMBERS_ALPHABET) };
 
 				// Unknown types fall back to the full four-alphabet set.
 				case RANDOM_TYPE:
 				default:
-					return new string[] { LETTERS_ALPHABET, CAPITALS_ALPHABET, NUMBERS_ALPHABET, SYMBOLS_ALPHABET };
+					return new string[] { Alphabet(LETTERS_ALPHABET, LETTERS_ALPHABET), Alphabet(CAPITALS_ALPHABET, CAPITALS_ALPHABET),
+						Alphabet(NUMBERS_ALPHABET, NUMBERS_ALPHABET), Alphabet(Settings.Default.SymbolsAlphabet, SYMBOLS_ALPHABET) };
 			}
 
+		}
+
+		/// <summary>The user's alphabet (or the default one when the user's is empty), without similar characters if so set.</summary>
+		private static string Alphabet(string alphabet, string defaultAlphabet)
+		{
+			alphabet = string.IsNullOrEmpty(alphabet) ? defaultAlphabet : alphabet;
+			return Settings.Default.ExcludeSimilarCharacters ? new string(alphabet.Where(c => SIMILAR_CHARACTERS.IndexOf(c) < 0).ToArray()) : alphabet;
 		}
 	}
 }
