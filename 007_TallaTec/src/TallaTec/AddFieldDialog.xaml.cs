@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
-using TallaTec.Models;
+using TallaTec.Ui.Utils;
 using TallaTec.Strings;
 
 namespace TallaTec
@@ -78,7 +78,7 @@ namespace TallaTec
 		{
 			D.Func();
 			// Initialize the menu
-			List<string> logins = EditCardModel.Instance.GetRecentLogins();
+			List<string> logins = RecentLoginUtils.GetRecentLogins();
 			ContextMenu menu = new ContextMenu
 			{
 				PlacementTarget = _insertLoginButton,

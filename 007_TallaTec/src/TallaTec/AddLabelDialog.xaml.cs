@@ -22,7 +22,7 @@ namespace TallaTec
             }
         }
 
-        private string _iconSource = "Images/label.png";
+        private string _iconSource = "/Images/label.png";
         public string IconSource
         {
             get => _iconSource;
@@ -60,7 +60,7 @@ namespace TallaTec
             dlg.Owner = Window.GetWindow(this);
             if (dlg.ShowDialog() == true)
             {
-                IconSource = "Images/label_fill.png";
+                IconSource = "/Images/label_fill.png";
                 LabelColor = dlg.Color;                
             }
 

@@ -1,7 +1,10 @@
+using TallaTec.Database;
+using TallaTec.Database.Xml;
 using TallaTec.Models;
+using TallaTec.Models.Totp;
 using TallaTec.Strings;
 using TallaTec.Support;
-using TallaTec.Totp;
+using TallaTec.Ui.Models;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -54,7 +57,7 @@ namespace TallaTec
 					if (
 						String.IsNullOrEmpty(_searchBoxText) &&
 						!string.IsNullOrEmpty(value) &&
-						Properties.Settings.Default.GlobalSearch &&
+						Properties.Settings.Default.SearchAllCards &&
 						LabelListModel.Instance.CurrentLabelId != LabelListModel.SHOW_ALL &&
 						LabelListModel.Instance.CurrentLabelId != LabelListModel.SHOW_TEMPLATES &&
 						LabelListModel.Instance.CurrentLabelId != LabelListModel.SHOW_ARCHIVED &&
@@ -111,7 +114,7 @@ namespace TallaTec
 				// Avoid cyclic updating card in update notification
 				if (!_isUpdating)
 				{
-				    CardListModel.Instance.SetCurrentCardId(XItem.GetId(value));
+				    CardListModel.Instance.SetCurrentCardId(value?.Id ?? 0);
 				}
 
 				// Always scroll to the selected item
@@ -147,7 +150,7 @@ namespace TallaTec
 				!card.IsDeleted &&
 				!card.IsArchived)
 			{
-			    RecentModel.Instance.AddRecent(card.Id, 0, 15);
+			    RecentModel.Instance.AddRecent(card.Id, "cards", 15);
             }
 		}
 
@@ -378,7 +381,7 @@ namespace TallaTec
 
 			Mouse.OverrideCursor = Cursors.Wait;
 			List<XCard> cards = GetSelectedCards();
-			CardListModel.Instance.DuplicateCards(cards);
+			CardListModel.Instance.DuplicateCards(cards, DataSourceFactory.GetCurrentSource().DatabaseName);
 			Mouse.OverrideCursor = null;
 		}
 
@@ -743,7 +746,7 @@ namespace TallaTec
 		{
 			if (HasSelectedCards() && CurrentStrategy.CanSetLabels)
 			{
-				e.CanExecute = Model.Instance.Labels.Count() != 0;
+				e.CanExecute = DataSourceFactory.GetCurrentSource().Model.Labels.Count() != 0;
 			}
 		}
 
@@ -847,7 +850,7 @@ namespace TallaTec
 			// Edit card
 			if (CurrentStrategy.CanModifyCard)
 			{
-				MainWindow.Instance.OnEditCardCommand(this, null);
+				Ui.MainWindow.Instance.OnEditCardCommand(this, null);
 				e.Handled = true;
 			}
 		}
@@ -862,7 +865,7 @@ namespace TallaTec
 			if (e.Key == Key.Return && CurrentStrategy.CanModifyCard)
 			{
 				// Edit card
-				MainWindow.Instance.OnEditCardCommand(this, null);
+				Ui.MainWindow.Instance.OnEditCardCommand(this, null);
 				e.Handled = true;
 			}
 		}
@@ -912,7 +915,7 @@ namespace TallaTec
 			D.Func();
 
 			if (
-                Properties.Settings.Default.GlobalSearch &&
+                Properties.Settings.Default.SearchAllCards &&
                 LabelListModel.Instance.CurrentLabelId != LabelListModel.SHOW_ALL)
 			{
 				CancelSearch();

@@ -27,7 +27,7 @@ namespace TallaTec
             {
                 // If DataContext is not a FileAdapter, the as-cast yields null and that null is
                 // what DeleteFile receives.
-                TallaTec.Models.EditCardModel.Instance.Adapter.DeleteFile(DataContext as TallaTec.Models.EditCardModel.FileAdapter);
+                TallaTec.Ui.Models.EditCardModel.Instance.Adapter.DeleteFile(DataContext as TallaTec.Ui.Models.EditCardModel.FileAdapter);
             }
         }
     }

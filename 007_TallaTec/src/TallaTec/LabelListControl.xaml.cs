@@ -1,4 +1,5 @@
 using TallaTec.Models;
+using TallaTec.Ui.Models;
 using TallaTec.Strings;
 using TallaTec.Support;
 using System;
@@ -190,7 +191,7 @@ namespace TallaTec
         {
             D.Func();
             Mouse.OverrideCursor = Cursors.Wait;
-            RecentModel.Instance.ClearRecent(0);
+            RecentModel.Instance.ClearRecent("cards");
             Mouse.OverrideCursor = null;
         }
 

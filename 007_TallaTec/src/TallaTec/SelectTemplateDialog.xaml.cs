@@ -11,7 +11,10 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Input;
+using TallaTec.Database;
+using TallaTec.Database.Xml;
 using TallaTec.Models;
+using TallaTec.Ui.Models;
 using TallaTec.Strings;
 using WPFCustomMessageBox;
 
@@ -19,6 +22,8 @@ namespace TallaTec
 {
     public partial class SelectTemplateDialog : Window, INotifyPropertyChanged, IComparer<XCard>
     {
+        private static readonly DataSource DS = DataSourceFactory.GetCurrentSource();
+
         public event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>
@@ -28,7 +33,7 @@ namespace TallaTec
         public class TemplateAdapter
         {
             public XCard Card { get; set; }
-            public bool IsRecent => RecentModel.Instance.IsRecent(Card.Id, 1);
+            public bool IsRecent => RecentModel.Instance.IsRecent(Card.Id, "templates");
         }
 
         public List<TemplateAdapter> Templates
@@ -90,7 +95,7 @@ namespace TallaTec
         {
             D.Func();
 
-            var cards = new XCardList(MLabelFactory.CreateLabel(-2), this);
+            var cards = new XCardList(DS.Model, MLabelFactory.CreateLabel(DS.Model, -2), this);
 
             var list = new List<TemplateAdapter>();
 
@@ -128,7 +133,7 @@ namespace TallaTec
 
             if (template != null)
             {
-                RecentModel.Instance.AddRecent(template.Id, 1, 5);
+                RecentModel.Instance.AddRecent(template.Id, "templates", 5);
             }
         }
 
@@ -188,8 +193,8 @@ namespace TallaTec
         /// </summary>
         public virtual int Compare(XCard first, XCard second)
         {
-            var f = RecentModel.Instance.GetIndex(first.Id, 1);
-            var s = RecentModel.Instance.GetIndex(second.Id, 1);
+            var f = RecentModel.Instance.GetIndex(first.Id, "templates");
+            var s = RecentModel.Instance.GetIndex(second.Id, "templates");
 
             if (s == -1 && f == -1)
             {

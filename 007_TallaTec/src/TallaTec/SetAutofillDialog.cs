@@ -4,7 +4,7 @@
  * restored on open and saved on close.
  */
 using System.Windows;
-using TallaTec.Models;
+using TallaTec.Ui.Models;
 using TallaTec.Properties;
 
 namespace TallaTec

@@ -10,7 +10,9 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Interop;
-using TallaTec.Models;
+using TallaTec.Database;
+using TallaTec.Database.Xml;
+using TallaTec.Ui.Models;
 
 namespace TallaTec
 {
@@ -27,11 +29,13 @@ namespace TallaTec
 			public int Id { get; set; }
 		}
 
+		private static readonly DataSource DS = DataSourceFactory.GetCurrentSource();
+
 		public const string ITEMS_PROPERTY = @"Items";
 
 		public SetLabelsDialog(IEnumerable<int> labelIds)
 		{
-			Dbg.Func();
+			D.Func();
 
 			IsThreeState = false;
 
@@ -46,7 +50,7 @@ namespace TallaTec
 
 		public SetLabelsDialog(IEnumerable<XCard> cards)
 		{
-			Dbg.Func();
+			D.Func();
 
 			// A mixed state can only occur with more than one card, so a single card gets plain
 			// two-state checkboxes.
@@ -63,7 +67,7 @@ namespace TallaTec
 
 		protected override void OnSourceInitialized(System.EventArgs e)
 		{
-			Dbg.Func();
+			D.Func();
 
 			base.OnSourceInitialized(e);
 
@@ -76,12 +80,12 @@ namespace TallaTec
 
 		private void OnDialogActivated(object sender, System.EventArgs e)
 		{
-			Dbg.Func();
+			D.Func();
 		}
 
 		private void OnDialogClosing(object sender, CancelEventArgs e)
 		{
-			Dbg.Func();
+			D.Func();
 
 			Properties.Settings.Default.SetLabelsDialogPlacement = WindowPlacement.GetPlacement(this);
 			
@@ -92,11 +96,11 @@ namespace TallaTec
 
 		private void Populate(IEnumerable<int> labelIds)
 		{
-			Dbg.Func();
+			D.Func();
 
 			Items = new List<ListItem>();
 
-			foreach (var label in new XLabelList())
+			foreach (var label in new XLabelList(DS.Model))
 			{
 				var item = new ListItem
 				{
@@ -111,7 +115,7 @@ namespace TallaTec
 
 		private void Populate(IEnumerable<XCard> cards)
 		{
-			Dbg.Func();
+			D.Func();
 
 			// Maps each label id to the number of the given cards that carry it.
 			var labelCount = new Dictionary<int, int>();
@@ -129,7 +133,7 @@ namespace TallaTec
 
 			Items = new List<ListItem>();
 
-			foreach (var label in new XLabelList())
+			foreach (var label in new XLabelList(DS.Model))
 			{
 				var item = new ListItem
 				{
@@ -156,11 +160,11 @@ namespace TallaTec
 
 		private void Update()
 		{
-			Dbg.Func();
+			D.Func();
 
 			var newItems = new List<ListItem>();
 
-			foreach (var label in new XLabelList())
+			foreach (var label in new XLabelList(DS.Model))
 			{
 				// Keeps the user's current choice for labels that still exist; labels added since
 				// then start unticked, and deleted ones drop out.
@@ -182,7 +186,7 @@ namespace TallaTec
 
 		public List<int> GetLabelsToSet()
 		{
-			Dbg.Func();
+			D.Func();
 
 			var labelIds = new List<int>();
 
@@ -199,7 +203,7 @@ namespace TallaTec
 
 		public List<int> GetLabelsToRemove()
 		{
-			Dbg.Func();
+			D.Func();
 
 			var labelIds = new List<int>();
 
@@ -214,21 +218,21 @@ namespace TallaTec
 
 		private void OnOkButtonClick(object sender, RoutedEventArgs e)
 		{
-			Dbg.Func();
+			D.Func();
 
 			DialogResult = true;
 		}
 
 		private void OnCancelButtonClick(object sender, RoutedEventArgs e)
 		{
-			Dbg.Func();
+			D.Func();
 
 			DialogResult = false;
 		}
 
 		private void OnAddLabelButtonClick(object sender, RoutedEventArgs e)
 		{
-			Dbg.Func();
+			D.Func();
 
 			var dialog = new AddLabelDialog {Owner = Window.GetWindow(this)};
 
@@ -257,7 +261,7 @@ namespace TallaTec
 
 		private void OnLabelListDataUpdated()
 		{
-			Dbg.Func();
+			D.Func();
 
 			Update();
 		}

@@ -12,7 +12,10 @@ using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Collections.Generic;
 using System.Linq;
+using TallaTec.Database.Xml;
 using TallaTec.Models;
+using TallaTec.Ui;
+using TallaTec.Ui.Models;
 using TallaTec.Strings;
 using TallaTec.Support;
 
@@ -22,7 +25,7 @@ namespace TallaTec
 	{
 		public ViewCardControl()
 		{
-			Dbg.Func();
+			D.Func();
 
 			InitializeComponent();
 			
@@ -37,7 +40,7 @@ namespace TallaTec
 
 		private void OnControlLoaded(object sender, RoutedEventArgs e)
 		{
-			Dbg.Func();
+			D.Func();
 
 			ViewCardModel.Instance.DataUpdated += OnViewCardDataUpdated;
 			// Paired with the removals in OnControlUnloaded, so a control out of the visual tree
@@ -47,7 +50,7 @@ namespace TallaTec
 
 		private void OnControlUnloaded(object sender, RoutedEventArgs e)
 		{
-			Dbg.Func();
+			D.Func();
 
 			ViewCardModel.Instance.DataUpdated -= OnViewCardDataUpdated;
 			CardListModel.Instance.SearchQueryUpdated -= OnSearchQueryUpdated;
@@ -62,14 +65,14 @@ namespace TallaTec
 
 		private void Update()
 		{
-			Dbg.Func();
+			D.Func();
 
 			Card = ViewCardModel.Instance.Card;
 		}
 
 		private void OnViewCardDataUpdated()
 		{
-			Dbg.Func();
+			D.Func();
 
 			Update();
 		}
@@ -83,7 +86,7 @@ namespace TallaTec
 
 		private void OnTitleMouseDown(object sender, MouseButtonEventArgs e)
 		{
-			Dbg.Func();
+			D.Func();
 
 			if (e.ChangedButton == MouseButton.Left)
 				CopyToClipboard(Card.Title);
@@ -91,7 +94,7 @@ namespace TallaTec
 
 		private void CopyToClipboard(string text)
 		{
-			Dbg.Func();
+			D.Func();
 
 			// A null or empty value copies nothing and shows no toast.
 			if (!string.IsNullOrEmpty(text))
@@ -106,14 +109,14 @@ namespace TallaTec
 
 		private void OnStarClick(object sender, RoutedEventArgs e)
 		{
-			Dbg.Func();
+			D.Func();
 
 			CardListModel.Instance.SetCardStar(Card.Id, !Card.HasStar);
 		}
 		
 		private void OnAutofillClick(object sender, RoutedEventArgs e)
 		{
-			Dbg.Func();
+			D.Func();
 
 			// Autofill is nullable: null becomes true, true becomes false, and false becomes true,
 			// because the negation of null is null and ?? turns it into true.
@@ -122,7 +125,7 @@ namespace TallaTec
 		
 		private void OnCardIconClick(object sender, RoutedEventArgs e)
 		{
-			Dbg.Func();
+			D.Func();
 
 			if (sender is Button button)
 			{
@@ -144,7 +147,7 @@ namespace TallaTec
 
 		private void OnClearHistoryEvent(object sender, RoutedEventArgs e)
 		{
-			Dbg.Func();
+			D.Func();
 
 			// The originating field supplies its Index, which selects which field's history is
 			// cleared.
@@ -154,14 +157,14 @@ namespace TallaTec
 
 		private void OnUseWebsiteIconCommand(object sender, ExecutedRoutedEventArgs e)
 		{
-			Dbg.Func();
+			D.Func();
 
 			CardListModel.Instance.SetCardUseWebsiteIcon(Card.Id);
 		}
 
 		private void OnSelectSymbolCommand(object sender, ExecutedRoutedEventArgs e)
 		{
-			Dbg.Func();
+			D.Func();
 
 			var dialog = new SelectSymbolDialog(Card.Symbol, Card.Color)
 			{
@@ -174,7 +177,7 @@ namespace TallaTec
 
 		private void OnSelectColorCommand(object sender, ExecutedRoutedEventArgs e)
 		{
-			Dbg.Func();
+			D.Func();
 
 			var dialog = new SelectColorDialog{	Symbol = Card.Symbol,	Color = Card.Color };
 
@@ -186,7 +189,7 @@ namespace TallaTec
 
 		private void OnSetLabelsCommand(object sender, ExecutedRoutedEventArgs e)
 		{
-			Dbg.Func();
+			D.Func();
 
 			// Built from a single card's label ids, so the dialog is two-state and the ticked
 			// labels become the card's full label set.
@@ -201,7 +204,7 @@ namespace TallaTec
 
 		private void OnUseCustomIconCommand(object sender, ExecutedRoutedEventArgs e)
 		{
-			Dbg.Func();
+			D.Func();
 
 			var bytes = CustomIconUtils.SelectCustomIcon();
 
@@ -251,7 +254,7 @@ namespace TallaTec
 		
 		private void OnCompromisedPasswordButtonClick(object sender, RoutedEventArgs e)
 		{
-			Dbg.Func();
+			D.Func();
 			
 			MessageBox.Show(
 				StringModel.GetString("compromised_password_message"),
@@ -262,7 +265,7 @@ namespace TallaTec
 
 		private void OnWeakPasswordButtonClick(object sender, RoutedEventArgs e)
 		{
-			Dbg.Func();
+			D.Func();
 			
 			MessageBox.Show(
 				StringModel.GetString("weak_password_message"),
@@ -273,7 +276,7 @@ namespace TallaTec
 
 		private void OnSamePasswordButtonClick(object sender, RoutedEventArgs e)
 		{
-			Dbg.Func();
+			D.Func();
 
 			// The domains are sorted and each one goes on its own line after a blank line below
 			// the message, so two domains give message, empty line, first domain, second domain.
@@ -298,7 +301,7 @@ namespace TallaTec
 
 		private void OnExpiringButtonClick(object sender, RoutedEventArgs e)
 		{
-			Dbg.Func();
+			D.Func();
 			
 			// The day count follows the text after a space; for example, 5 gives the warning text
 			// followed by " 5".
@@ -311,7 +314,7 @@ namespace TallaTec
 
 		private void OnExpiredButtonClick(object sender, RoutedEventArgs e)
 		{
-			Dbg.Func();
+			D.Func();
 			
 			MessageBox.Show(
 				StringModel.GetString("card_expired_warning"),

@@ -1,4 +1,4 @@
-using TallaTec.Models;
+using TallaTec.Database.Xml;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.Windows;
 using System.Windows.Data;
+using TallaTec.Database.Xml;
 using TallaTec.Models;
 using TallaTec.Properties;
 
@@ -38,7 +39,7 @@ namespace TallaTec.Converters
                 return (parameter as string) == "Expired" ? Visibility.Visible : Visibility.Collapsed;
             }
 
-            if (Settings.Default.SamePasswordsLabel && card.HasSamePassword)
+            if (Settings.Default.SamePasswordsLabel && SamePasswordsModel.Instance.HasSamePassword(card))
             {
                 return (parameter as string) == "SamePassword" ? Visibility.Visible : Visibility.Collapsed;
             }

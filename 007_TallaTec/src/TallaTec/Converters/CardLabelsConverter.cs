@@ -4,13 +4,16 @@ using System.Globalization;
 using System.Text;
 using System.Windows;
 using System.Windows.Data;
-using TallaTec.Models;
+using TallaTec.Database;
+using TallaTec.Database.Xml;
 using TallaTec.Support;
 
 namespace TallaTec.Converters
 {
     internal class CardLabelsConverter : IValueConverter
     {
+        private static readonly DataSource DS = DataSourceFactory.GetCurrentSource();
+
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             if (value == null)
@@ -28,7 +31,7 @@ namespace TallaTec.Converters
             var list = new List<string>();
             foreach (var labelId in card.LabelIds)
             {
-                var label = Singleton<Model>.Instance.GetLabel(labelId);
+                var label = DS.Model.GetLabel(labelId);
                 if (label != null)
                 {
                     list.Add(label.Name);

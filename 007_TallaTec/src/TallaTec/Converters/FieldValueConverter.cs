@@ -2,7 +2,7 @@ using System;
 using System.Globalization;
 using System.Windows;
 using System.Windows.Data;
-using TallaTec.Models;
+using TallaTec.Database.Xml;
 using TallaTec.Properties;
 using TallaTec.Support;
 

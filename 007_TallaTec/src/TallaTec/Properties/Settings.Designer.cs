@@ -1034,6 +1034,42 @@ namespace TallaTec.Properties {
         [UserScopedSetting()]
         [DebuggerNonUserCode()]
         [DefaultSettingValue("True")]
+        public bool ExpiryLabels {
+            get {
+                return ((bool)(this["ExpiryLabels"]));
+            }
+            set {
+                this["ExpiryLabels"] = value;
+            }
+        }
+
+        [UserScopedSetting()]
+        [DebuggerNonUserCode()]
+        [DefaultSettingValue("True")]
+        public bool SamePasswordsLabel {
+            get {
+                return ((bool)(this["SamePasswordsLabel"]));
+            }
+            set {
+                this["SamePasswordsLabel"] = value;
+            }
+        }
+
+        [UserScopedSetting()]
+        [DebuggerNonUserCode()]
+        [DefaultSettingValue("True")]
+        public bool WeakPasswordsLabel {
+            get {
+                return ((bool)(this["WeakPasswordsLabel"]));
+            }
+            set {
+                this["WeakPasswordsLabel"] = value;
+            }
+        }
+
+        [UserScopedSetting()]
+        [DebuggerNonUserCode()]
+        [DefaultSettingValue("True")]
         public bool SearchByLabels {
             get {
                 return ((bool)(this["SearchByLabels"]));

@@ -28,6 +28,17 @@ namespace TallaTec
             Write($"{method.DeclaringType?.Name}.{method.Name}({string.Join(", ", args.Select(a => a ?? "null"))})");
         }
 
+        /// <summary>Func as the models that trace through themselves call it: this.Debug(args).</summary>
+        public static void Debug(this object self, params object[] args)
+        {
+            if (ENABLED)
+            {
+                _noDebug = false;
+                var method = new StackFrame(1).GetMethod();
+                Write($"{method.DeclaringType?.Name}.{method.Name}({string.Join(", ", args.Select(a => a ?? "null"))})");
+            }
+        }
+
         public static void NoDebug()
         {
             _noDebug = true;

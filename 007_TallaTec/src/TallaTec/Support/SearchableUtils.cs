@@ -11,6 +11,10 @@ namespace TallaTec.Support
     {
         private static char[] WHITESPACE_CHARS = new char[] {' ', '\r', '\n', '\t'};
 
+        /// <summary>The form the searchable controls call: matches on searchBackground, the rest on background, both in the text's own colour.</summary>
+        public static void Highlight(InlineCollection inlines, string text, string searchText, Brush searchBackground, Brush background) =>
+            Highlight(inlines, text, searchText, null, searchBackground, null, background);
+
         public static void Highlight(InlineCollection inlines, string text, string searchText,
             Brush searchForeground, Brush searchBackground, Brush foreground, Brush background)
         {

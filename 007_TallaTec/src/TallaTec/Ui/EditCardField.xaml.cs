@@ -8,7 +8,6 @@
 using TallaTec.Models;
 using TallaTec.Strings;
 using TallaTec.Support;
-using TallaTec.Ui.Dialogs;
 using TallaTec.Ui.Models;
 using TallaTec.Ui.Utils;
 using System;

@@ -16,7 +16,6 @@ using TallaTec.Properties;
 using TallaTec.Strings;
 using TallaTec.Support;
 using TallaTec.Ui.Converters;
-using TallaTec.Ui.Dialogs;
 using TallaTec.Ui.Models;
 using System;
 using System.Collections.Generic;

@@ -9,7 +9,6 @@
 using TallaTec.Properties;
 using TallaTec.Strings;
 using TallaTec.Support;
-using TallaTec.Ui.Dialogs;
 using TallaTec.Ui.Models;
 using System;
 using System.ComponentModel;

@@ -12,7 +12,6 @@ using TallaTec.Models.Totp;
 using TallaTec.Support;
 using System.ComponentModel;
 using TallaTec.Strings;
-using TallaTec.Ui.Dialogs;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;

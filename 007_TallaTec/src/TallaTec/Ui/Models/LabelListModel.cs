@@ -11,6 +11,12 @@ namespace TallaTec.Ui.Models
     {
         public static LabelListModel Instance => LAZY.Value;
 
+        public const int SHOW_ALL = MLabel.ALL_CARDS_ID;
+        public const int SHOW_TEMPLATES = MLabel.TEMPLATES_ID;
+        public const int SHOW_TRASH = MLabel.TRASH_ID;
+        public const int SHOW_RECENT = MLabel.RECENT_ID;
+        public const int SHOW_ARCHIVED = MLabel.ARCHIVED_ID;
+
         public event Action DataUpdated;
         public event Action CurrentLabelUpdated;
 
