@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Security.Cryptography;
 using System.Windows;
 using TallaTec.Database;
-using TallaTec.Database.Model;
 using TallaTec.Database.Xml;
 using TallaTec.Models;
 using TallaTec.Strings;
@@ -746,7 +745,7 @@ namespace TallaTec.Autofill
 
             if (outdated.Count != 0)
             {
-                new ChangePasswordWindow {Host = host, Password = password, Accounts = outdated}.Show();
+                new Ui.ChangePasswordWindow {Host = host, Password = password, Accounts = outdated}.Show();
             }
         }
 
@@ -919,7 +918,7 @@ namespace TallaTec.Autofill
             {
                 if (!DatabaseManager.CurrentDatabaseModel.Cloud.IsAuthenticating)
                 {
-                    new SavePasswordWindow {Host = host, Href = href, Account = account, Outdated = outdated}.Show();
+                    new Ui.SavePasswordWindow {Host = host, Href = href, Account = account, Outdated = outdated}.Show();
                 }
             }
             else
