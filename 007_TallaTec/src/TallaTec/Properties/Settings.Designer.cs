@@ -1638,5 +1638,17 @@ namespace TallaTec.Properties {
                 this["SetupTasksVersion"] = value;
             }
         }
+
+        [UserScopedSetting()]
+        [DebuggerNonUserCode()]
+        [DefaultSettingValue("False")]
+        public bool Premium {
+            get {
+                return ((bool)(this["Premium"]));
+            }
+            set {
+                this["Premium"] = value;
+            }
+        }
     }
 }
