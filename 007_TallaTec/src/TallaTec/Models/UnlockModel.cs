@@ -31,7 +31,7 @@ namespace TallaTec.Models
             NotifyUtils.Sync(Unlocked);
         }
 
-        private static bool IsHelloOn => Settings.Default.Hello || Settings.Default.HelloForAutofill;
+        private static bool IsHelloOn => MiscUtils.IsUwp() && (Settings.Default.Hello || Settings.Default.HelloForAutofill);
 
         private static int FastUnlockLength
         {
