@@ -62,6 +62,19 @@ namespace TallaTec.Clouds.GDrive
             set { Config.SetValue<string>( LOCATION_SETTING, value); }
         }
 
+        /// <summary>
+        /// Null, the service's own address, unless the environment variable TALLATEC_CLOUD_ENDPOINT names a
+        /// replacement server (README); uploads then go to that server too.
+        /// </summary>
+        private static string BaseUri
+        {
+            get
+            {
+                var endpoint = Environment.GetEnvironmentVariable("TALLATEC_CLOUD_ENDPOINT");
+                return string.IsNullOrEmpty(endpoint) ? null : endpoint.TrimEnd('/') + "/drive/v3/";
+            }
+        }
+
         public GDriveDriver(Cloud cloud, bool shouldMigrate) : base(cloud, shouldMigrate) {
             D.Func();
         }
@@ -164,7 +177,8 @@ namespace TallaTec.Clouds.GDrive
                     var credential = authAwaiter.GetResult();
                     _service = new DriveService(new BaseClientService.Initializer {
                         HttpClientInitializer = credential,
-                        ApplicationName = "TallaTec"
+                        ApplicationName = "TallaTec",
+                        BaseUri = BaseUri
                     });
                     this.NotifyAuthenticationCompleted();
                 } catch (Exception ex)
@@ -185,7 +199,8 @@ namespace TallaTec.Clouds.GDrive
                 _service = new DriveService(new BaseClientService.Initializer
                 {
                     HttpClientInitializer = credential,
-                    ApplicationName = "TallaTec"
+                    ApplicationName = "TallaTec",
+                    BaseUri = BaseUri
                 });
             }
         }
