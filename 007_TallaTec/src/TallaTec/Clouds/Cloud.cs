@@ -200,7 +200,6 @@ namespace TallaTec.Clouds
         {
             D.Func(Name);
 
-            IsAuthenticating = false;
             State = STATE_UNCONFIGURED;
             Config.Remove(USER_NAME_SETTING);
             Config.Remove(USER_EMAIL_SETTING);
