@@ -3,7 +3,8 @@
  * the core runs in the tests under Mono, where WPF is absent. It is copied into the test output
  * only, never beside the program. It behaves as WPF does with no running Application: Current is
  * null, and GetResourceStream reads the program's own resources (its .g.resources). No window,
- * control or other UI behaviour is here.
+ * control or other UI behaviour is here: Window is a bare type, named by the cloud drivers' sign-in
+ * methods (Authenticate(Window)), which the tests never call.
  */
 using System.ComponentModel;
 using System.Globalization;
@@ -49,6 +50,10 @@ namespace System.Windows
             }
             throw new IOException($"Cannot locate resource '{name}'.");
         }
+    }
+
+    public class Window
+    {
     }
 
     public enum GridUnitType
