@@ -56,6 +56,13 @@ namespace TallaTec.Tests
             }
         }
 
+        /// <summary>The bytes of the file at that path under the served folder, or null.</summary>
+        public byte[] GetFile(string path)
+        {
+            var file = Path.Combine(_folder, "root", path);
+            return File.Exists(file) ? File.ReadAllBytes(file) : null;
+        }
+
         private static bool Accepts(int port)
         {
             try
