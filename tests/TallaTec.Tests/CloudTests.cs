@@ -60,11 +60,11 @@ namespace TallaTec.Tests
             db.Cloud.OnDriverAuthenticationCompleted(); // what the driver calls when its sign-in ends
         }
 
-        protected static int Sync(DatabaseModel db)
+        protected static void Sync(DatabaseModel db, int expectedError = 0)
         {
             db.SyncDatabase();
             Flush(db.Name);
-            return db.LastSyncError;
+            Assert.True(db.LastSyncError == expectedError, $"sync error {db.LastSyncError}: {db.LastSyncErrorInfo}");
         }
 
         protected static string[] Cards(DatabaseModel db)
@@ -90,25 +90,25 @@ namespace TallaTec.Tests
             var db = NewDatabase("secret", "One", "Doomed");
             ChooseCloud(db);
             Assert.Null(CloudCopy(FILE));
-            Assert.Equal(0, Sync(db));
+            Sync(db);
             Assert.Equal(File.ReadAllBytes(db.Path), CloudCopy(FILE));
 
             SwitchComputer();
             db = NewDatabase("secret", "Two");
             ChooseCloud(db);
-            Assert.Equal(0, Sync(db));
+            Sync(db);
             Assert.Equal(new[] {"Doomed", "One", "Two"}, Cards(db));
             // A file's revision is its time of change to the second: the next change comes a second later.
             Thread.Sleep(1000);
             var model = new Model(db);
             var doomed = new XCardList(model, MLabelFactory.CreateLabel(model, MLabel.ALL_CARDS_ID)).Single(c => c.Title == "Doomed").Id;
             model.ExecuteTransaction(m => m.DeleteCard(doomed) && m.DeleteCard(doomed));
-            Assert.Equal(0, Sync(db));
+            Sync(db);
 
             SwitchComputer();
             db = Db;
             Assert.True(db.LoadDatabase(Password("secret"), false));
-            Assert.Equal(0, Sync(db));
+            Sync(db);
             Assert.Equal(new[] {"One", "Two"}, Cards(db));
             Assert.Null(new Model(db).GetCard(doomed));
         }
@@ -119,7 +119,7 @@ namespace TallaTec.Tests
             ChooseCloud(db, true);
             Assert.True(db.CanSync);
 
-            Assert.Equal(SyncException.AUTHENTICATION_ERROR, Sync(db));
+            Sync(db, SyncException.AUTHENTICATION_ERROR);
             Assert.True(db.HasSyncError);
             Assert.Equal(Strings.StringModel.GetString("authentication_error_state"), db.SyncErrorText);
             Assert.Null(CloudCopy(FILE));

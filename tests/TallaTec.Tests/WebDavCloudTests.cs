@@ -55,14 +55,14 @@ namespace TallaTec.Tests
         {
             var db = NewDatabase("secret", "One");
             ChooseCloud(db);
-            Assert.Equal(0, Sync(db));
+            Sync(db);
 
             SwitchComputer();
             DatabaseManager.Instance.CreateExtraDatabase(NAME, null);
             ChooseCloud(Db);
             Db.RestoreFromCloud();
             Flush(NAME);
-            Assert.Equal(0, Db.LastSyncError);
+            Assert.True(Db.LastSyncError == 0, Db.LastSyncErrorInfo);
             Assert.True(Db.LoadDatabase(Password("secret"), false));
             Assert.Equal(new[] {"One"}, Cards(Db));
         }
@@ -71,17 +71,17 @@ namespace TallaTec.Tests
         public void OverwritingTheCloudCopyEndsAPasswordsMismatch()
         {
             ChooseCloud(NewDatabase("first", "One"));
-            Assert.Equal(0, Sync(Db));
+            Sync(Db);
 
             SwitchComputer();
             var db = NewDatabase("second", "Two");
             ChooseCloud(db);
-            Assert.Equal(SyncException.PASSWORDS_MISMATCH_ERROR, Sync(db));
+            Sync(db, SyncException.PASSWORDS_MISMATCH_ERROR);
 
             db.OverwriteCloudDatabase();
             Flush(NAME);
             Assert.Equal(File.ReadAllBytes(db.Path), CloudCopy(FILE));
-            Assert.Equal(0, Sync(db));
+            Sync(db);
         }
 
         [Fact]
@@ -89,7 +89,7 @@ namespace TallaTec.Tests
         {
             var db = NewDatabase("secret", "One");
             ChooseCloud(db);
-            Assert.Equal(0, Sync(db));
+            Sync(db);
 
             db.DeleteMelviZa();
             Flush(NAME);
@@ -113,7 +113,7 @@ namespace TallaTec.Tests
         {
             var db = NewDatabase("secret", "One");
             ChooseCloud(db);
-            Assert.Equal(0, Sync(db));
+            Sync(db);
 
             db.Cloud.Reset();
             Assert.Equal(CloudName, db.Cloud.Name);
