@@ -4,7 +4,7 @@
  * only, never beside the program. It behaves as WPF does with no running Application: Current is
  * null, and GetResourceStream reads the program's own resources (its .g.resources). No window,
  * control or other UI behaviour is here: Window is a bare type, named by the cloud drivers' sign-in
- * methods (Authenticate(Window)), which the tests never call.
+ * methods (Authenticate(Window)), which the tests never call, and by the autofill prompts (Show).
  */
 using System.ComponentModel;
 using System.Globalization;
@@ -54,6 +54,11 @@ namespace System.Windows
 
     public class Window
     {
+        /// <summary>Named by the autofill prompts (form_submit's "ask" branch), which the tests don't take.</summary>
+        public void Show()
+        {
+            throw new InvalidOperationException("No window opens here.");
+        }
     }
 
     public enum GridUnitType
