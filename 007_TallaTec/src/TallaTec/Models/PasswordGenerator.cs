@@ -1,33 +1,26 @@
 /*
- * Generates passwords, rates their strength, and rescoring stored cards whenever the model reports
- * updated data. Every random choice comes from a rejection-sampled cryptographic source. Memorable
- * passwords join dictionary words, a short number and one repeated separator. The other types mix
- * character alphabets and force each alphabet in at least once when the length allows. Strength
- * comes from a lazily built DBZxcvbn, which Init builds ahead of time. Scoring runs on a worker
- * task and saves its results back on the UI thread.
+ * Generates passwords and keeps the ones the user took in a history. Every random choice comes from
+ * a rejection-sampled cryptographic source. Memorable passwords join dictionary words, a short number
+ * and one repeated separator. The other types mix character alphabets and force each alphabet in at
+ * least once when the length allows. The symbol and separator alphabets, and whether look-alike
+ * characters are left out, come from the settings that the password options dialog edits. The
+ * history is kept beside the databases, encrypted with the user's DPAPI key.
  */
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using System.Text;
-using System.Threading.Tasks;
-using TallaTec.Zxcvbn;
+using Newtonsoft.Json;
+using TallaTec.Database;
+using TallaTec.Properties;
+using TallaTec.Support;
 using System.Windows;
-using System.Windows.Resources;
 
 namespace TallaTec.Models
 {
-    public class PasswordModel
+    public class PasswordGenerator
     {
-        public class PasswordStrength
-        {
-            public int Score { get; set; }
-            public float Seconds { get; set; }
-        }
-
         private class SecureRandom
         {
             private readonly RNGCryptoServiceProvider _rng = new RNGCryptoServiceProvider();
@@ -68,36 +61,24 @@ namespace TallaTec.Models
         private const string NUMBERS_ALPHABET = "23456789";
         private const string LETTERS_ALPHABET = "abcdefghijkmnopqrstuvwxyz";
         private const string CAPITALS_ALPHABET = "ABCDEFGHJKLMNPQRSTUVWXYZ";
-        private const string SYMBOLS_ALPHABET = "@#$&*-+!?%^._:'\\/{}[]=()<>";
-        private const string SEPARATOR_ALPHABET = "@#$&*-+!?%^.:\\/{}[]=()<>";
+        private const string ALL_LETTERS_ALPHABET = "abcdefghijklmnopqrstuvwxyz";
+        private const string ALL_CAPITALS_ALPHABET = "ABCDEFGHIJKLMNOPQRSTUVWXYZ";
 
-        private static PasswordModel _instance;
+        private const string HISTORY_FILE_NAME = "TallaTecHistory.dat";
+        private const int MAX_HISTORY = 20;
 
-        public static PasswordModel Instance
+        private static PasswordGenerator _instance;
+
+        public static PasswordGenerator Instance
         {
             get
             {
                 if (_instance == null)
-                    _instance = new PasswordModel();
+                    _instance = new PasswordGenerator();
 
                 return _instance;
             }
         }
-
-		private DBZxcvbn _zxcvbn;
-
-		private DBZxcvbn Zxcvbn
-        {
-            // Synchronized so the warm-up task from Init and a strength check on another thread
-            // cannot both build an instance.
-            [MethodImpl(MethodImplOptions.Synchronized)]
-			get {
-				if (_zxcvbn == null)
-					_zxcvbn = new DBZxcvbn();
-
-				return _zxcvbn;
-			}
-		}
 
 		private List<string> _dictionary;
 
@@ -129,115 +110,85 @@ namespace TallaTec.Models
 		}
 
 		private SecureRandom _random;
-		/// <summary>
-		/// Set when a scoring pass starts and cleared only in SaveScoredCards on the UI thread, so
-		/// data updates that arrive in the meantime start no second pass.
-		/// </summary>
-		private bool _isScoring;
+		private List<string> _history;
 
-		private PasswordModel () 
+		private PasswordGenerator () 
 		{
             D.Func();
 
 			_random = new SecureRandom ();
-            Model.Instance.DataUpdated += OnModelDataUpdated;
 		}
 
-        public void Init()
-        {
-            D.Func();
-
-            // Reading the property forces the costly DBZxcvbn construction to happen off the
-            // calling thread.
-            Task.Factory.StartNew(() => { Zxcvbn.GetHashCode(); }, TaskCreationOptions.LongRunning);
-        }
-
-		private void OnModelDataUpdated()
+		/// <summary>
+		/// The passwords taken from the generator, the latest first.
+		/// </summary>
+		public List<string> History
 		{
-            D.Func();
-			ScoreCards ();
-		}
-
-        public PasswordStrength GetPasswordStrength(string password)
-        {
-            D.Func();
-
-            var ret = new PasswordStrength();
-            // An empty password skips the estimator and reports a score of 0 and 0 seconds.
-            if (password.Length != 0)
-            {
-                var strength = Zxcvbn.PasswordStrength(password);
-                ret.Score = strength.score;
-                ret.Seconds = (float)strength.crackTime;
-            }
-
-            return ret;
-        }
-
-		private void ScoreCards()
-		{
-            D.Func();
-
-			if (!_isScoring)
-			{
-				_isScoring = true;
-				var root = MLabelFactory.CreateLabel (-1);
-				var cards = new XCardList (root, "", null);
-                D.Print(cards.Count + " cards");
-
-				// do scoring in another thread, use this thread to save scored values
-				Task.Run(() => {
-					var scoredCards = new List<XCard> ();
-
-					foreach (var card in cards)
-					{
-						if (card.HasUnscoredPasswords)
-						{
-							var newBuilder = new XCard.Builder (card);
-                            newBuilder.ScorePasswords();
-                            // The stamp goes up by one so that SaveScoredCards can tell whether
-                            // the stored card changed after this copy was taken; a stamp of 0
-                            // stays 0.
-                            scoredCards.Add(newBuilder.Build(card.TimeStamp == 0 ? 0 : card.TimeStamp + 1));
-						}
-					}
-                    D.Print(scoredCards.Count + " unscored cards");
-
-                    // save to UI thread
-                    Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
-                    {
-						SaveScoredCards (scoredCards);
-                    }));
-				});
+			get {
+				lock (this) {
+					return new List<string> (LoadHistory ());
+				}
 			}
 		}
 
-		private void SaveScoredCards(List<XCard> cards)
+		public void AddToHistory(string password)
 		{
             D.Func();
 
-			if (cards.Count != 0)
-			{
-                Model.Instance.ExecuteTransaction(new Model.Transaction(() =>
-                    {
-                        // save only cards not changed since scoring started
-                        foreach (var scored in cards)
-                        {
-                            var current = Model.Instance.GetCard(scored.Id);
-                            // A card is saved only when its stored stamp is still below the scored
-                            // one, meaning it is no newer than the card that was scored; cards
-                            // deleted in the meantime are skipped.
-                            if(current != null && current.TimeStamp < scored.TimeStamp)
-                                Model.Instance.SaveCard(scored);
-                        }
+			if (string.IsNullOrEmpty (password))
+				return;
 
-                        return true;
-                    }));
-
-                D.Print(cards.Count + " cards scored");
+			lock (this) {
+				var history = LoadHistory ();
+				history.Remove (password);
+				history.Insert (0, password);
+				if (history.Count > MAX_HISTORY)
+					history.RemoveRange (MAX_HISTORY, history.Count - MAX_HISTORY);
+				SaveHistory ();
 			}
+		}
 
-			_isScoring = false;
+		public void ClearHistory()
+		{
+            D.Func();
+
+			lock (this) {
+				LoadHistory ().Clear ();
+				SaveHistory ();
+			}
+		}
+
+		public void EraseData()
+		{
+            D.Func();
+
+			lock (this) {
+				_history = new List<string> ();
+				DatabaseUtils.Delete (HISTORY_FILE_NAME);
+			}
+		}
+
+		private List<string> LoadHistory()
+		{
+			if (_history == null) {
+				var data = FileUtils.LoadFile (DatabaseUtils.GetPath (HISTORY_FILE_NAME));
+				try {
+					if (data != null)
+						_history = JsonConvert.DeserializeObject<List<string>> (Encoding.UTF8.GetString (
+							ProtectedData.Unprotect (data, null, DataProtectionScope.CurrentUser)));
+				} catch (Exception e) {
+					D.Error (e);
+				}
+				_history = _history ?? new List<string> ();
+			}
+			return _history;
+		}
+
+		private void SaveHistory()
+		{
+			var data = Encoding.UTF8.GetBytes (JsonConvert.SerializeObject (_history));
+			FileUtils.SaveFile (DatabaseUtils.GetPath (HISTORY_FILE_NAME),
+				ProtectedData.Protect (data, null, DataProtectionScope.CurrentUser));
 		}
 
 		public string GetPassword(int length, int type)
@@ -263,7 +214,8 @@ namespace TallaTec.Models
 			var word = GetDictionaryWord (half);
 
 			// second half - a digit/separator combination
-			var separator = SEPARATOR_ALPHABET [_random.Next (SEPARATOR_ALPHABET.Length)];
+			var separators = Settings.Default.SeparatorAlphabet;
+			var separator = separators [_random.Next (separators.Length)];
 
 			var wordLen = length < 10 ? 1 : 
 				length < 12 ? 2 :
@@ -369,10 +321,16 @@ namespace TallaTec.Models
 
 		private string[] GetAlphabets(int type)
 		{
+			// Without 1, l, I, 0 and O when the user asked to leave out look-alike characters.
+			var exclude = Settings.Default.ExcludeSimilarCharacters;
+			var letters = exclude ? LETTERS_ALPHABET : ALL_LETTERS_ALPHABET;
+			var capitals = exclude ? CAPITALS_ALPHABET : ALL_CAPITALS_ALPHABET;
+			var numbers = exclude ? NUMBERS_ALPHABET : ALL_NUMBERS_ALPHABET;
+
 			switch (type) 
 			{
 				case LETTERS_AND_NUMBERS_TYPE:
-					return new string[] { LETTERS_ALPHABET, CAPITALS_ALPHABET, NUMBERS_ALPHABET };
+					return new string[] { letters, capitals, numbers };
 
 				case NUMBERS_ONLY_TYPE:
 					return new string[] { ALL_NUMBERS_ALPHABET };
@@ -380,7 +338,7 @@ namespace TallaTec.Models
 				// Unknown types fall back to the full four-alphabet set.
 				case RANDOM_TYPE:
 				default:
-					return new string[] { LETTERS_ALPHABET, CAPITALS_ALPHABET, NUMBERS_ALPHABET, SYMBOLS_ALPHABET };
+					return new string[] { letters, capitals, numbers, Settings.Default.SymbolsAlphabet };
 			}
 
 		}
