@@ -84,12 +84,13 @@ namespace TallaTec.Models
             }
             _isScoring = true;
 
-            var models = new List<Model>();
+            // The cards are taken here, as the edits leave them; the scoring thread reads this copy.
+            var models = new Dictionary<Model, List<XCard>>();
             foreach (var databaseModel in DatabaseManager.Instance.DatabaseModels)
             {
                 if (databaseModel.IsLoaded)
                 {
-                    models.Add(databaseModel.Model);
+                    models[databaseModel.Model] = new List<XCard>(databaseModel.Model.Cards);
                 }
             }
 
@@ -97,10 +98,10 @@ namespace TallaTec.Models
             {
                 var scoredCards = new Dictionary<Model, List<XCard>>();
 
-                foreach (var model in models)
+                foreach (var model in models.Keys)
                 {
                     var cards = new List<XCard>();
-                    foreach (var card in model.Cards)
+                    foreach (var card in models[model])
                     {
                         if (card.NeedsScoring)
                         {
