@@ -1,7 +1,10 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Threading;
 using TallaTec.Database;
+using TallaTec.Properties;
 using TallaTec.Support;
 using Xunit;
 
@@ -23,6 +26,19 @@ namespace TallaTec.Tests
                 Directory.Delete(DataDir, true);
             }
             Directory.CreateDirectory(DataDir);
+            // Settings.Save also saves through Mono's settings provider, which writes each setting not
+            // read yet as empty and reads it back so, in this run and the next: it gets a folder of
+            // its own, and every setting is read once first, so the defaults hold as on Windows.
+            var monoData = Path.Combine(DataDir, "..", "MonoData");
+            if (Directory.Exists(monoData))
+            {
+                Directory.Delete(monoData, true);
+            }
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", monoData);
+            foreach (var setting in typeof(Settings).GetProperties().Where(p => p.DeclaringType == typeof(Settings) && p.GetIndexParameters().Length == 0))
+            {
+                setting.GetValue(Settings.Default);
+            }
             DatabaseManager.Instance.Init();
         }
 
@@ -32,6 +48,18 @@ namespace TallaTec.Tests
         }
 
         public static ProtectedString Password(string text) => ProtectedString.FromString(text);
+
+        /// <summary>A new extra database, loaded: its Model holds only the cards added after this.</summary>
+        public static DatabaseModel NewExtraDatabase(string name, string password = "secret")
+        {
+            if (DatabaseManager.Instance.GetDatabaseModel(name) != null)
+            {
+                DatabaseManager.Instance.DeleteExtraDatabase(name);
+            }
+            DatabaseManager.Instance.CreateExtraDatabase(name, Password(password));
+            Flush(name);
+            return DatabaseManager.Instance.GetDatabaseModel(name);
+        }
 
         /// <summary>Waits until the tasks posted so far for the database have run.</summary>
         public static void Flush(string databaseName)
