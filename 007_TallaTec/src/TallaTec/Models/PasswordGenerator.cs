@@ -1,18 +1,21 @@
 /*
- * Generates passwords and keeps those the user took in this session (History). Every random choice
- * comes from a rejection-sampled cryptographic source. Memorable passwords join dictionary words (the
- * English word list of the zxcvbn-core package), a short number and one repeated separator. The
- * other types mix character alphabets and force each alphabet in at least once when the length
- * allows. The symbol and separator alphabets are the user's (Settings), and ExcludeSimilarCharacters
- * leaves out 1, l, I, 0, O and |. Strength rating and card scoring are PasswordStrengthModel's.
+ * Generates passwords and keeps the ones the user took in a history. Every random choice comes from
+ * a rejection-sampled cryptographic source. Memorable passwords join dictionary words, a short number
+ * and one repeated separator. The other types mix character alphabets and force each alphabet in at
+ * least once when the length allows. The symbol and separator alphabets, and whether look-alike
+ * characters are left out, come from the settings that the password options dialog edits. The
+ * history is kept beside the databases, encrypted with the user's DPAPI key.
  */
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using Newtonsoft.Json;
+using TallaTec.Database;
 using TallaTec.Properties;
+using TallaTec.Support;
+using System.Windows;
 
 namespace TallaTec.Models
 {
@@ -58,32 +61,43 @@ namespace TallaTec.Models
         private const string NUMBERS_ALPHABET = "23456789";
         private const string LETTERS_ALPHABET = "abcdefghijkmnopqrstuvwxyz";
         private const string CAPITALS_ALPHABET = "ABCDEFGHJKLMNPQRSTUVWXYZ";
-        private const string SYMBOLS_ALPHABET = "@#$&*-+!?%^._:'\\/{}[]=()<>";
-        private const string SEPARATOR_ALPHABET = "@#$&*-+!?%^.:\\/{}[]=()<>";
-        private const string SIMILAR_CHARACTERS = "1lI0O|";
+        private const string ALL_LETTERS_ALPHABET = "abcdefghijklmnopqrstuvwxyz";
+        private const string ALL_CAPITALS_ALPHABET = "ABCDEFGHIJKLMNOPQRSTUVWXYZ";
 
-        public static PasswordGenerator Instance { get; } = new PasswordGenerator();
+        private const string HISTORY_FILE_NAME = "TallaTecHistory.dat";
+        private const int MAX_HISTORY = 20;
 
-        /// <summary>The passwords taken from the generator in this session, newest first.</summary>
-        public List<string> History { get; } = new List<string>();
+        private static PasswordGenerator _instance;
+
+        public static PasswordGenerator Instance
+        {
+            get
+            {
+                if (_instance == null)
+                    _instance = new PasswordGenerator();
+
+                return _instance;
+            }
+        }
 
 		private List<string> _dictionary;
 
 		/// <summary>
-		/// Loads the word list once, on first use: the words of zxcvbn-core's English list that are letters only.
+		/// Loads the bundled word list once, on first use, skipping blank lines.
 		/// </summary>
 		private List<string> Dictionary
 		{
 			get {
 				if (_dictionary == null) {
 					_dictionary = new List<string> ();
-					var info = typeof(global::Zxcvbn.Zxcvbn).Assembly.GetManifestResourceStream("zxcvbn-core.Dictionaries.english.lst");
+					var uri = new Uri ("Resources/dictionary.txt", UriKind.Relative);
+					var info = Application.GetResourceStream (uri);
 
-					using (var sr = new StreamReader (info, Encoding.UTF8)) {
+					using (var sr = new StreamReader (info.Stream, Encoding.UTF8)) {
 						String line;
 
 						while ((line = sr.ReadLine()) != null) {
-							if (line.Length == 0 || !line.All(char.IsLetter))
+							if (line.Length == 0)
 								continue;
 
 							_dictionary.Add (line);
@@ -96,6 +110,7 @@ namespace TallaTec.Models
 		}
 
 		private SecureRandom _random;
+		private List<string> _history;
 
 		private PasswordGenerator () 
 		{
@@ -104,28 +119,77 @@ namespace TallaTec.Models
 			_random = new SecureRandom ();
 		}
 
-        public void AddToHistory(string password)
-        {
+		/// <summary>
+		/// The passwords taken from the generator, the latest first.
+		/// </summary>
+		public List<string> History
+		{
+			get {
+				lock (this) {
+					return new List<string> (LoadHistory ());
+				}
+			}
+		}
+
+		public void AddToHistory(string password)
+		{
             D.Func();
 
-            if (!string.IsNullOrEmpty(password))
-            {
-                History.Remove(password);
-                History.Insert(0, password);
-            }
-        }
+			if (string.IsNullOrEmpty (password))
+				return;
 
-        public void ClearHistory()
-        {
-            D.Func();
-            History.Clear();
-        }
+			lock (this) {
+				var history = LoadHistory ();
+				history.Remove (password);
+				history.Insert (0, password);
+				if (history.Count > MAX_HISTORY)
+					history.RemoveRange (MAX_HISTORY, history.Count - MAX_HISTORY);
+				SaveHistory ();
+			}
+		}
 
-        public void EraseData()
-        {
+		public void ClearHistory()
+		{
             D.Func();
-            History.Clear();
-        }
+
+			lock (this) {
+				LoadHistory ().Clear ();
+				SaveHistory ();
+			}
+		}
+
+		public void EraseData()
+		{
+            D.Func();
+
+			lock (this) {
+				_history = new List<string> ();
+				DatabaseUtils.Delete (HISTORY_FILE_NAME);
+			}
+		}
+
+		private List<string> LoadHistory()
+		{
+			if (_history == null) {
+				var data = FileUtils.LoadFile (DatabaseUtils.GetPath (HISTORY_FILE_NAME));
+				try {
+					if (data != null)
+						_history = JsonConvert.DeserializeObject<List<string>> (Encoding.UTF8.GetString (
+							ProtectedData.Unprotect (data, null, DataProtectionScope.CurrentUser)));
+				} catch (Exception e) {
+					D.Error (e);
+				}
+				_history = _history ?? new List<string> ();
+			}
+			return _history;
+		}
+
+		private void SaveHistory()
+		{
+			var data = Encoding.UTF8.GetBytes (JsonConvert.SerializeObject (_history));
+			FileUtils.SaveFile (DatabaseUtils.GetPath (HISTORY_FILE_NAME),
+				ProtectedData.Protect (data, null, DataProtectionScope.CurrentUser));
+		}
 
 		public string GetPassword(int length, int type)
 		{
@@ -150,7 +214,7 @@ namespace TallaTec.Models
 			var word = GetDictionaryWord (half);
 
 			// second half - a digit/separator combination
-			var separators = Alphabet(Settings.Default.SeparatorAlphabet, SEPARATOR_ALPHABET);
+			var separators = Settings.Default.SeparatorAlphabet;
 			var separator = separators [_random.Next (separators.Length)];
 
 			var wordLen = length < 10 ? 1 : 
@@ -205,8 +269,7 @@ namespace TallaTec.Models
 			var idx = 0;
 
 			while (idx < wordLength) {
-				var numbers = Alphabet(ALL_NUMBERS_ALPHABET, ALL_NUMBERS_ALPHABET);
-				var ch = numbers[_random.Next (numbers.Length)];
+				var ch = ALL_NUMBERS_ALPHABET[_random.Next (ALL_NUMBERS_ALPHABET.Length)];
 
 				// not first
 				if (ch == '0' && idx == 0)
@@ -258,28 +321,26 @@ namespace TallaTec.Models
 
 		private string[] GetAlphabets(int type)
 		{
+			// Without 1, l, I, 0 and O when the user asked to leave out look-alike characters.
+			var exclude = Settings.Default.ExcludeSimilarCharacters;
+			var letters = exclude ? LETTERS_ALPHABET : ALL_LETTERS_ALPHABET;
+			var capitals = exclude ? CAPITALS_ALPHABET : ALL_CAPITALS_ALPHABET;
+			var numbers = exclude ? NUMBERS_ALPHABET : ALL_NUMBERS_ALPHABET;
+
 			switch (type) 
 			{
 				case LETTERS_AND_NUMBERS_TYPE:
-					return new string[] { Alphabet(LETTERS_ALPHABET, LETTERS_ALPHABET), Alphabet(CAPITALS_ALPHABET, CAPITALS_ALPHABET), Alphabet(NUMBERS_ALPHABET, NUMBERS_ALPHABET) };
+					return new string[] { letters, capitals, numbers };
 
 				case NUMBERS_ONLY_TYPE:
-					return new string[] { Alphabet(ALL_NUMBERS_ALPHABET, ALL_NUMBERS_ALPHABET) };
+					return new string[] { ALL_NUMBERS_ALPHABET };
 
 				// Unknown types fall back to the full four-alphabet set.
 				case RANDOM_TYPE:
 				default:
-					return new string[] { Alphabet(LETTERS_ALPHABET, LETTERS_ALPHABET), Alphabet(CAPITALS_ALPHABET, CAPITALS_ALPHABET),
-						Alphabet(NUMBERS_ALPHABET, NUMBERS_ALPHABET), Alphabet(Settings.Default.SymbolsAlphabet, SYMBOLS_ALPHABET) };
+					return new string[] { letters, capitals, numbers, Settings.Default.SymbolsAlphabet };
 			}
 
-		}
-
-		/// <summary>The user's alphabet (or the default one when the user's is empty), without similar characters if so set.</summary>
-		private static string Alphabet(string alphabet, string defaultAlphabet)
-		{
-			alphabet = string.IsNullOrEmpty(alphabet) ? defaultAlphabet : alphabet;
-			return Settings.Default.ExcludeSimilarCharacters ? new string(alphabet.Where(c => SIMILAR_CHARACTERS.IndexOf(c) < 0).ToArray()) : alphabet;
 		}
 	}
 }
