@@ -28,7 +28,14 @@ namespace TallaTec.Models
         {
             D.Func(fromLockWindow);
 
+            SelfEraseModel.Instance.OnUnlocked();
             NotifyUtils.Sync(Unlocked);
+        }
+
+        /// <summary>True when the data was erased because of too many wrong passwords.</summary>
+        public static bool OnWrongPasswordAttempt()
+        {
+            return SelfEraseModel.Instance.OnWrongPasswordAttempt();
         }
 
         private static bool IsHelloOn => MiscUtils.IsUwp() && (Settings.Default.Hello || Settings.Default.HelloForAutofill);
