@@ -137,6 +137,8 @@ namespace TallaTec.Database
             SyncDatabases();
 
             UpdateExpiringCards();
+
+            AutoBackupModel.Instance.Start();
         }
 
         private void UpdateExpiringCards()

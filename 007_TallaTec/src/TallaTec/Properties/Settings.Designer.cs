@@ -354,6 +354,30 @@ namespace TallaTec.Properties {
 
         [UserScopedSetting()]
         [DebuggerNonUserCode()]
+        [DefaultSettingValue("https://updates.example/TallaTec_Updates.xml")]
+        public string UpdatesUrl {
+            get {
+                return ((string)(this["UpdatesUrl"]));
+            }
+            set {
+                this["UpdatesUrl"] = value;
+            }
+        }
+
+        [UserScopedSetting()]
+        [DebuggerNonUserCode()]
+        [DefaultSettingValue("")]
+        public string GAClientId {
+            get {
+                return ((string)(this["GAClientId"]));
+            }
+            set {
+                this["GAClientId"] = value;
+            }
+        }
+
+        [UserScopedSetting()]
+        [DebuggerNonUserCode()]
         public DateTime LastCheckForUpdate {
             get {
                 return ((DateTime)(this["LastCheckForUpdate"]));

@@ -1,5 +1,5 @@
 /*
- * Checks an online feed for newer releases. CheckForUpdates hands the download to a thread-pool
+ * Checks an online feed (Settings.UpdatesUrl) for newer releases. CheckForUpdates hands the download to a thread-pool
  * thread, and the bytes are accepted only if their XML signature verifies against a public key
  * embedded as an application resource. The same bytes are then deserialized into a download link
  * and a list of versions newer than the running assembly. Whatever the outcome,
@@ -22,13 +22,12 @@ using TallaTec.Properties;
 
 namespace TallaTec.Models
 {
-    public class UpdatesModel
+    public class UpdateModel
     {
-        private const string UPDATES_URL = "https://updates.example/TallaTec_Updates.xml";
         private const string SIGNATURE_TAG = "Signature";
         private const string DOWNLOAD_LINK = "http://www.vaultapp.example/en/download.html";
 
-        private static UpdatesModel _instance;
+        private static UpdateModel _instance;
 
         /// <summary>
         /// Raised on the UI dispatcher after every check, whether the check succeeded, failed the
@@ -47,26 +46,26 @@ namespace TallaTec.Models
 
         public List<XVersion> Versions { get; private set; }
 
-        public static UpdatesModel Instance
+        public static UpdateModel Instance
         {
             get
             {
                 if (_instance == null)
-                    _instance = new UpdatesModel();
+                    _instance = new UpdateModel();
                 return _instance;
             }
         }
 
-        private UpdatesModel()
+        private UpdateModel()
         {
             D.Func();
 
             DownloadLink = DOWNLOAD_LINK;
         }
 
-        public void CheckForUpdates()
+        public void CheckForUpdates(bool userInitiated)
         {
-            D.Func();
+            D.Func(userInitiated);
 
             // IsChecking is set before the work is queued and cleared only when completion is
             // signalled, so a second call during a check does nothing.
@@ -87,7 +86,7 @@ namespace TallaTec.Models
             try
             {
                 var client = new WebClient();
-                var data = client.DownloadData(UPDATES_URL);
+                var data = client.DownloadData(Settings.Default.UpdatesUrl);
                 // A bad signature skips parsing, so Versions and DownloadLink keep their earlier
                 // values.
                 if (VerifyUpdates(data))
@@ -184,5 +183,31 @@ namespace TallaTec.Models
                 Application.Current.Dispatcher.BeginInvoke(
                     DispatcherPriority.Normal, CheckForUpdatesCompleted);
         }
+    }
+
+    /// <summary>The update feed: where to download, and the versions released with their new features.</summary>
+    [XmlRoot("updates")]
+    public class XUpdates
+    {
+        [XmlElement("downloadLink")]
+        public string DownloadLink { get; set; }
+
+        [XmlArray("versions"), XmlArrayItem("version")]
+        public List<XVersion> Versions { get; set; }
+    }
+
+    public class XVersion
+    {
+        [XmlAttribute("major")]
+        public int Major { get; set; }
+
+        [XmlAttribute("minor")]
+        public int Minor { get; set; }
+
+        [XmlAttribute("build")]
+        public int Build { get; set; }
+
+        [XmlElement("feature")]
+        public List<string> Features { get; set; }
     }
 }
