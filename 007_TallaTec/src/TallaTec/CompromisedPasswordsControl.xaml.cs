@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using TallaTec.Models;
 using TallaTec.Strings;
+using TallaTec.Ui.Models;
 
 namespace TallaTec
 {
@@ -37,6 +38,7 @@ namespace TallaTec
             D.Func();
             CompromisedPasswordsModel.Instance.DataUpdated += OnDataUpdated;
             LabelListModel.Instance.CurrentLabelUpdated += OnLabelListCurrentLabelUpdated;
+            OnLabelListCurrentLabelUpdated();
         }
 
         private void OnControlUnloaded(object sender, RoutedEventArgs e)

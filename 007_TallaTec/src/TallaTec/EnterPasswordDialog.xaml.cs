@@ -8,6 +8,7 @@ using TallaTec.Strings;
 using TallaTec.Models;
 using TallaTec.Support;
 using TallaTec.Hello;
+using TallaTec.Database;
 
 namespace TallaTec
 {
@@ -29,6 +30,9 @@ namespace TallaTec
         public String Prompt {get;set;}
 
         public bool IsOwnPassword { get; set; }
+
+        /// <summary>The database whose password is asked for; Windows Hello gives it back.</summary>
+        public DatabaseModel DatabaseModel { get; set; }
 
         public bool IsOkEnabled
         {
@@ -65,7 +69,6 @@ namespace TallaTec
             DataContext = this;
             Prompt = StringModel.GetString("enter_password_prompt");
             IsOwnPassword = true;
-            HelloEnabled = MiscUtils.IsUwp() && HelloModel.CanAuthenticate(true) && PremiumModel.Instance.IsPremium;
         }
 
 
@@ -74,6 +77,8 @@ namespace TallaTec
             D.Func();
             base.OnSourceInitialized(e);
             this.HideMinimizeAndMaximizeButtons();
+            // Here, once the caller has set DatabaseModel.
+            HelloEnabled = MiscUtils.IsUwp() && HelloModel.CanAuthenticate(DatabaseModel, true) && PremiumModel.Instance.IsPremium;
         }
 
         private void OnDialogActivated(object sender, EventArgs e)
@@ -111,7 +116,7 @@ namespace TallaTec
         {
             D.Func();
             String error;
-            ProtectedString password = HelloModel.Authenticate(out error);
+            ProtectedString password = HelloModel.Authenticate(DatabaseModel, out error);
             SetAuthenticatingWithHello(false);
             if (!ProtectedString.IsNullOrEmpty(password)) {
                 Password = password;

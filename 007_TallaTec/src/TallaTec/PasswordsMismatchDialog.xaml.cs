@@ -1,11 +1,11 @@
 /*
  * Asks how to settle a password mismatch with the cloud database and carries out the chosen action
- * through SyncModel. OK stays disabled until a radio button is checked. It then either overwrites
+ * through the DatabaseModel whose sync failed. OK stays disabled until a radio button is checked. It then either overwrites
  * the cloud database after a confirmation box, or changes the cloud password after an
  * EnterPasswordDialog. The dialog closes with true only if that step was not cancelled.
  */
 using System.Windows;
-using TallaTec.Models;
+using TallaTec.Database;
 using TallaTec.Strings;
 using WPFCustomMessageBox;
 
@@ -13,6 +13,8 @@ namespace TallaTec
 {
     public partial class PasswordsMismatchDialog
     {
+        public DatabaseModel DatabaseModel { get; set; }
+
         public PasswordsMismatchDialog()
         {
             InitializeComponent();
@@ -66,7 +68,7 @@ namespace TallaTec
                    MessageBoxImage.Question)
                == MessageBoxResult.OK)
             {
-                SyncModel.Instance.OverwriteCloudDatabase();
+                DatabaseModel.OverwriteCloudDatabase();
                 return true;
             }
             return false;
@@ -78,7 +80,8 @@ namespace TallaTec
                                       {
                                           Owner = GetWindow(this),
                                           Prompt = StringModel.GetString("enter_cloud_password_prompt"),
-                                          IsOwnPassword = false
+                                          IsOwnPassword = false,
+                                          DatabaseModel = DatabaseModel
                                       };
 
             var result = enterPasswordDialog.ShowDialog();
@@ -86,7 +89,7 @@ namespace TallaTec
             {
                 // The entered password reaches ChangeCloudPassword only on an OK result from the
                 // prompt.
-                SyncModel.Instance.ChangeCloudPassword(enterPasswordDialog.Password);
+                DatabaseModel.ChangeCloudPassword(enterPasswordDialog.Password);
                 return true;
             }
             return false;

@@ -17,6 +17,8 @@ using TallaTec.Hello;
 using TallaTec.Models;
 using TallaTec.Properties;
 using TallaTec.Support;
+using TallaTec.Database;
+using TallaTec.Ui.Dialogs;
 
 namespace TallaTec
 {
@@ -350,7 +352,7 @@ namespace TallaTec
                                                                                      // UnlockModel.SavePassword.
                                                                                      _fastUnlockComboBox.SelectedIndex = 0;
 
-                                                                                     Model.Instance.SimulateUpdate();
+                                                                                     DataSourceFactory.GetCurrentSource().Model.SimulateUpdate();
 
                                                                                      return;
                                                                                  }

@@ -1,20 +1,22 @@
 /*
- * Shows a progress bar during database sync, or an error text with a Resolve button when the last
- * sync failed or the cloud setup needs attention, and hides itself otherwise. Every sync, cloud
- * and setup event simply re-runs Update, which reads the current state from the singleton models
- * and the saved LastSyncError, so the control keeps no state of its own. Resolve routes first by
- * authentication and then by error code to the options dialog, a password mismatch dialog or a
- * retry prompt.
+ * Shows a progress bar while the current database syncs, or its sync error or warning with a Resolve button,
+ * and hides itself otherwise. Every sync and cloud event of the current database, and a switch to another
+ * database, simply re-runs Update, which reads the state from the DatabaseModel, so the control keeps no state
+ * of its own. Resolving the error (the button, or the main window after unlocking) goes to ResolveErrorUtils.
  */
+using System;
 using System.Windows;
 using System.Windows.Controls;
+using TallaTec.Database;
 using TallaTec.Strings;
-using WPFCustomMessageBox;
+using TallaTec.Ui;
 
 namespace TallaTec
 {
     public partial class SyncProgressControl : UserControl
     {
+        private static readonly DataSource DS = DataSourceFactory.GetCurrentSource();
+
         public SyncProgressControl()
         {
             D.Func();
@@ -31,125 +33,57 @@ namespace TallaTec
             D.Func();
 
             // Subscribing on Loaded and removing the same handlers on Unloaded keeps the
-            // long-lived singletons from holding this control and updating it after it leaves the
+            // long-lived proxies from holding this control and updating it after it leaves the
             // tree; Loaded can fire again when the control is re-added.
-            Models.SyncModel.Instance.SyncDatabaseStarted += OnSyncDatabaseStarted;
-            Models.SyncModel.Instance.SyncDatabaseCompleted += OnSyncDatabaseCompleted;
-            Models.SyncModel.Instance.SyncDatabaseFailed += OnSyncDatabaseFailed;
-            Models.CloudModel.Instance.CloudChanged += OnCloudChanged;
-            Models.CloudModel.Instance.CloudStateChanged += OnCloudStateChanged;
-            Models.SetupModel.Instance.TasksUpdated += OnSetupTasksUpdated;
+            DS.DatabaseModelProxy.SyncDatabaseStarted += Update;
+            DS.DatabaseModelProxy.SyncDatabaseCompleted += Update;
+            DS.DatabaseModelProxy.SyncDatabaseFailed += Update;
+            DS.DatabaseModelProxy.CloudUpdated += Update;
+            DS.DatabaseModelProxy.CloudStateUpdated += Update;
+            DatabaseManager.Instance.CurrentDatabaseUpdated += Update;
+            Update();
         }
 
         private void OnControlUnloaded(object sender, RoutedEventArgs e)
         {
             D.Func();
 
-            Models.SyncModel.Instance.SyncDatabaseStarted -= OnSyncDatabaseStarted;
-            Models.SyncModel.Instance.SyncDatabaseCompleted -= OnSyncDatabaseCompleted;
-            Models.SyncModel.Instance.SyncDatabaseFailed -= OnSyncDatabaseFailed;
-            Models.CloudModel.Instance.CloudChanged -= OnCloudChanged;
-            Models.CloudModel.Instance.CloudStateChanged -= OnCloudStateChanged;
-            Models.SetupModel.Instance.TasksUpdated -= OnSetupTasksUpdated;
-        }
-
-        void OnCloudStateChanged()
-        {
-            D.Func();
-
-            Update();
-        }
-
-        private void OnCloudChanged()
-        {
-            D.Func();
-
-            Update();
-        }
-
-        private void OnSyncDatabaseStarted()
-        {
-            D.Func();
-
-            Update();
-        }
-
-        private void OnSyncDatabaseCompleted()
-        {
-            D.Func();
-
-            Update();
-        }
-
-        private void OnSyncDatabaseFailed()
-        {
-            D.Func();
-
-            Update();
-        }
-
-        private void OnSetupTasksUpdated()
-        {
-            D.Func();
-
-            Update();
+            DS.DatabaseModelProxy.SyncDatabaseStarted -= Update;
+            DS.DatabaseModelProxy.SyncDatabaseCompleted -= Update;
+            DS.DatabaseModelProxy.SyncDatabaseFailed -= Update;
+            DS.DatabaseModelProxy.CloudUpdated -= Update;
+            DS.DatabaseModelProxy.CloudStateUpdated -= Update;
+            DatabaseManager.Instance.CurrentDatabaseUpdated -= Update;
         }
 
         private void Update()
         {
             D.Func();
 
+            var databaseModel = DS.DatabaseModel;
+
             // A running sync takes priority over any stored error.
-            if (Models.SyncModel.Instance.IsSynchronizing)
+            if (databaseModel.IsSyncing)
             {
                 _progressPanel.Visibility = Visibility.Visible;
                 _errorPanel.Visibility = Visibility.Collapsed;
                 Visibility = Visibility.Visible;
             }
+            else if (databaseModel.HasSyncError)
+            {
+                // A cloud that is not signed in or should be switched has no error code: the generic
+                // warning text stands for it.
+                _errorTextBlock.Text = databaseModel.LastSyncError != 0
+                    ? databaseModel.SyncErrorText
+                    : StringModel.GetString("warning_title");
+                _progressPanel.Visibility = Visibility.Collapsed;
+                _errorPanel.Visibility = Visibility.Visible;
+                Visibility = Visibility.Visible;
+            }
             else
             {
-                // Any nonzero LastSyncError counts as a failure; GetErrorText picks the text.
-                if (Properties.Settings.Default.LastSyncError != 0)
-                {
-                    _errorTextBlock.Text = GetErrorText();
-                    _progressPanel.Visibility = Visibility.Collapsed;
-                    _errorPanel.Visibility = Visibility.Visible;
-                    Visibility = Visibility.Visible;
-                }
-                else 
-                {
-                    // && binds tighter than ||, so this reads as (a cloud is set but not
-                    // authenticated) or (the cloud is "none" but the cloud_sync_task setup task is
-                    // done); both cases show the generic warning text.
-                    if (Models.CloudModel.Instance.Cloud.Name != "none" &&
-                        !Models.CloudModel.Instance.Cloud.IsAuthenticated() || Models.CloudModel.Instance.Cloud.Name == "none" && Models.SetupModel.Instance.IsTaskDone("cloud_sync_task"))
-                    {
-                        _errorTextBlock.Text = StringModel.GetString("warning_title");
-                        _progressPanel.Visibility = Visibility.Collapsed;
-                        _errorPanel.Visibility = Visibility.Visible;
-                        Visibility = Visibility.Visible;
-                    }
-                    else
-                    {
-                        // Collapsed rather than Hidden, so the control takes no layout space.
-                        Visibility = Visibility.Collapsed;
-                    }
-                } 
-            }
-        }
-
-        string GetErrorText()
-        {
-            // Codes 2 and 3 get their own text; every other nonzero code falls through to the
-            // generic error text.
-            switch (Properties.Settings.Default.LastSyncError)
-            {
-                case 2:
-                    return StringModel.GetString("authentication_error_state");
-                case 3:
-                    return StringModel.GetString("passwords_mismatch_error");
-                default:
-                    return StringModel.GetString("error_title");
+                // Collapsed rather than Hidden, so the control takes no layout space.
+                Visibility = Visibility.Collapsed;
             }
         }
 
@@ -157,91 +91,18 @@ namespace TallaTec
         {
             D.Func();
 
-            // Authentication is checked before the error code, so an unauthenticated cloud always
-            // leads to the warning and the options dialog, whatever LastSyncError holds.
-            if (!Models.CloudModel.Instance.Cloud.IsAuthenticated())
-            {
-                OnNotAuthentciated();
-                return;
-            }
-
-            switch (Properties.Settings.Default.LastSyncError)
-            {
-                case 2:
-                    OnAuthenticationError();
-                    return;
-                case 3:
-                    OnPasswordsMismatchError();
-                    return;
-                default:
-                    OnUnknownError();
-                    return;
-            }
-        }
-
-        void OnNotAuthentciated()
-        {
-            D.Func();
-
-            MessageBox.Show(StringModel.GetString("not_synchronizing_warning"), "TallaTec", MessageBoxButton.OK, MessageBoxImage.Warning);
-            ShowOptions();
-        }
-
-        void OnPasswordsMismatchError()
-        {
-            D.Func();
-
-            var dlg = new PasswordsMismatchDialog { Owner = Window.GetWindow(this) };
-
-            dlg.ShowDialog();
-        }
-
-        void OnAuthenticationError()
-        {
-            D.Func();
-
-            ShowOptions();
-        }
-
-        void OnUnknownError()
-        {
-            D.Func();
-
-            // Yes, labelled with the OK text, retries the sync. No, labelled repair, sets the
-            // cloud to "none", shows an explanation and opens options. Cancel or closing the box
-            // does nothing.
-            var result = CustomMessageBox.ShowYesNoCancel(StringModel.GetString("sync_error_query"), "TallaTec",
-                StringModel.GetString("ok_button"),
-                StringModel.GetString("repair_button"),
- 		StringModel.GetString("cancel_button"),
-                MessageBoxImage.Question);
-
-            switch (result)
-            {
-                case MessageBoxResult.Yes:
-                    Models.SyncModel.Instance.SyncDatabase();
-                    break;
-                case MessageBoxResult.No:
-                    Models.CloudModel.Instance.SetCloud("none");
-                    MessageBox.Show(StringModel.GetString("reconfigure_cloud_sync_message"), "TallaTec",
-                        MessageBoxButton.OK,
-                        MessageBoxImage.Warning);
-                    ShowOptions();
-                    break;
-            }
+            ResolveError();
         }
 
         /// <summary>
-        /// Opens options modally, owned by the window hosting this control, so that window is
-        /// blocked until the dialog closes.
+        /// Settles the current database's sync error or warning with the user, in dialogs owned by the window
+        /// hosting this control.
         /// </summary>
-        void ShowOptions()
+        public void ResolveError()
         {
             D.Func();
 
-            var dlg = new OptionsDialog(0) { Owner = Window.GetWindow(this) };
-
-            dlg.ShowDialog();
+            ResolveErrorUtils.ResolveError(Window.GetWindow(this), DS.DatabaseModel);
         }
     }
 }

@@ -187,8 +187,6 @@ namespace TallaTec.GAnalytics
             var payload = String.Format("{0}&v=1&tid={1}&cid={2}&an={3}&av={4}", 
                 hit, Uri.EscapeDataString(TrackingId), Uri.EscapeDataString(ClientId), Uri.EscapeDataString(AppName), Uri.EscapeDataString(AppVersion));
 
-            payload = Uri.EscapeUriString(payload);
-
             return Encoding.UTF8.GetBytes(payload);
         }
         

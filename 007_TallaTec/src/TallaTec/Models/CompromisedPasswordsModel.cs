@@ -134,7 +134,7 @@ namespace TallaTec.Models
             {
                 D.Error(e);
                 _cancel = null;
-                NotifyUtils.Async(CheckPasswordsFailed, e is OperationCanceledException ? null : e.Message);
+                NotifyUtils.Async(CheckPasswordsFailed, e.Message);
             }
         }
 

@@ -208,6 +208,6 @@ namespace TallaTec.Models
         public int Build { get; set; }
 
         [XmlElement("feature")]
-        public List<string> Features { get; set; }
+        public List<string> Features { get; set; } = new List<string>();
     }
 }

@@ -1,5 +1,3 @@
-using Microsoft.AppCenter.Analytics;
-
 namespace TallaTec.Support
 {
     public static class A

@@ -6,8 +6,9 @@
 using System;
 using System.Windows;
 using TallaTec.Models;
+using TallaTec.Support;
 
-namespace TallaTec
+namespace TallaTec.Ui.Dialogs
 {
     public partial class GoWindows10Dialog : Window
     {

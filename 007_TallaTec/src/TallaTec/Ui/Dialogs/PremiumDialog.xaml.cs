@@ -7,8 +7,9 @@ using System.Windows;
 using TallaTec.Models;
 using TallaTec.Strings;
 using System.Text;
+using TallaTec.Support;
 
-namespace TallaTec
+namespace TallaTec.Ui.Dialogs
 {
     public partial class PremiumDialog : Window
     {
