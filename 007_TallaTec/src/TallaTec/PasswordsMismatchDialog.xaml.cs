@@ -1,8 +1,8 @@
 /*
  * Asks how to settle a password mismatch with the cloud database and carries out the chosen action
- * through the DatabaseModel whose sync failed. OK stays disabled until a radio button is checked. It then either overwrites
- * the cloud database after a confirmation box, or changes the cloud password after an
- * EnterPasswordDialog. The dialog closes with true only if that step was not cancelled.
+ * through the DatabaseModel whose sync failed. OK stays disabled until a radio button is checked.
+ * It then either overwrites the cloud database after a confirmation box, or changes the cloud
+ * password after an EnterPasswordDialog. The dialog closes with true only if that step was not cancelled.
  */
 using System.Windows;
 using TallaTec.Database;
