@@ -55,6 +55,7 @@ namespace TallaTec.Tests
 
             Assert.True(UnlockModel.OnWrongPasswordAttempt());
             AssertErased();
+            Assert.Equal(0, Settings.Default.WrongPasswordAttempts);
             Settings.Default.PasswordAttempts = 0;
         }
     }

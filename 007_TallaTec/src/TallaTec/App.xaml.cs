@@ -1,7 +1,7 @@
 /*
  * The program's start. It loads the settings, starts the databases, password scoring, the autofill
- * listener, automatic backups and locking, and opens the first window through WindowModel; on exit
- * it stops them. /auto-start (given by AutoStart at logon) opens the lock window minimized.
+ * listener, locking and the premium and subscription checks, and opens the first window through
+ * WindowModel (automatic backups start on unlock); on exit it stops them. /auto-start (given by AutoStart at logon) opens the lock window minimized.
  */
 using System.Linq;
 using System.Windows;
@@ -10,6 +10,7 @@ using TallaTec.Autofill;
 using TallaTec.Database;
 using TallaTec.Models;
 using TallaTec.Properties;
+using TallaTec.Subscription;
 
 namespace TallaTec
 {
@@ -27,9 +28,10 @@ namespace TallaTec
             DatabaseManager.Instance.Init();
             PasswordStrengthModel.Instance.Init();
             AutofillService.Instance.Start();
-            AutoBackupModel.Instance.Start();
             LockModel.Instance.Start();
             PremiumModel.Instance.Check();
+            AccessModel.Instance.Init();
+            FamilyModel.Instance.Init();
 
             WindowModel.Instance.Start(e.Args.Contains(AUTO_START_ARGUMENT));
         }
@@ -39,6 +41,7 @@ namespace TallaTec
             D.Func();
             LockModel.Instance.Stop();
             AutofillService.Instance.Stop();
+            AnalyticsModel.OnExit();
             DatabaseService.Instance.Terminate();
             base.OnExit(e);
         }

@@ -82,6 +82,7 @@ namespace TallaTec.Models
                     PasswordGenerator.Instance.EraseData();
                     CompromisedPasswordsModel.Instance.EraseData();
                     SetupModel.Instance.EraseData();
+                    OptionsModel.Instance.EraseData();
                 }
                 catch (Exception e)
                 {
