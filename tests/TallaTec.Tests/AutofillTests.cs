@@ -70,14 +70,6 @@ namespace TallaTec.Tests
             }
         }
 
-        private static DatabaseModel NewMainDatabase(string password)
-        {
-            var db = DatabaseManager.MainDatabaseModel;
-            db.DeleteDatabase();
-            db.CreateDatabase(Password(password));
-            Flush(db.Name);
-            return db;
-        }
 
         /// <summary>A new main database holding the cards, and the extension paired and unlocked.</summary>
         private DatabaseModel Unlocked(params XCard.Builder[] cards)

@@ -12,14 +12,6 @@ namespace TallaTec.Tests
     [Collection("Program")]
     public class DatabaseTests
     {
-        private static DatabaseModel NewMainDatabase(string password)
-        {
-            var db = DatabaseManager.MainDatabaseModel;
-            db.DeleteDatabase();
-            db.CreateDatabase(Password(password));
-            Flush(db.Name);
-            return db;
-        }
 
         private static void Reopen(DatabaseModel db, string password)
         {

@@ -13,10 +13,7 @@ namespace TallaTec.Tests
     {
         private static void NewData()
         {
-            var main = DatabaseManager.MainDatabaseModel;
-            main.DeleteDatabase();
-            main.CreateDatabase(Password("secret"));
-            Flush(main.Name);
+            NewMainDatabase();
             NewExtraDatabase("Work");
             RecentModel.Instance.AddRecent(1001, "cards", 10);
             PasswordGenerator.Instance.AddToHistory("generated");

@@ -18,14 +18,6 @@ namespace TallaTec.Tests
     [Collection("Program")]
     public class ImportTests
     {
-        private static DatabaseModel NewMainDatabase()
-        {
-            var db = DatabaseManager.MainDatabaseModel;
-            db.DeleteDatabase();
-            db.CreateDatabase(Password("secret"));
-            Flush(db.Name);
-            return db;
-        }
 
         /// <summary>
         /// The format of that class (TallaTec.Imports.&lt;class&gt;; some are internal). Once

@@ -19,14 +19,6 @@ namespace TallaTec.Tests
     [Collection("Program")]
     public class MaintenanceTests
     {
-        private static DatabaseModel NewMainDatabase()
-        {
-            var db = DatabaseManager.MainDatabaseModel;
-            db.DeleteDatabase();
-            db.CreateDatabase(Password("secret"));
-            Flush(db.Name);
-            return db;
-        }
 
         private static void WaitWhile(Func<bool> busy)
         {

@@ -49,6 +49,16 @@ namespace TallaTec.Tests
 
         public static ProtectedString Password(string text) => ProtectedString.FromString(text);
 
+        /// <summary>The main database created anew, loaded and saved.</summary>
+        public static DatabaseModel NewMainDatabase(string password = "secret")
+        {
+            var db = DatabaseManager.MainDatabaseModel;
+            db.DeleteDatabase();
+            db.CreateDatabase(Password(password));
+            Flush(db.Name);
+            return db;
+        }
+
         /// <summary>A new extra database, loaded: its Model holds only the cards added after this.</summary>
         public static DatabaseModel NewExtraDatabase(string name, string password = "secret")
         {
