@@ -148,9 +148,22 @@ namespace TallaTec.Tests
             Settings.Default.PasswordLength = 23;
             Settings.Default.LastBackupTime = backupTime;
             Settings.Default.BackupLocation = "D:\\Backups";
+            var file = Path.Combine(DataDir, "TallaTec.config");
+            var written = File.GetLastWriteTimeUtc(file);
             Settings.Default.Save();
-            // Save writes the file on a worker thread: the test waits until it holds the values.
-            Assert.True(SpinWait.SpinUntil(() => SettingsUtils.LoadSettings()?.TryGetValue("BackupLocation", out var saved) == true && (string) saved == "D:\\Backups", 10000));
+            // Save writes the file on a worker thread. The test only looks at the file's time until a write
+            // is done (Mono fails a write while the file is open for reading), then reads it.
+            Assert.True(SpinWait.SpinUntil(() =>
+            {
+                if (File.GetLastWriteTimeUtc(file) == written)
+                {
+                    Thread.Sleep(50);
+                    return false;
+                }
+                written = File.GetLastWriteTimeUtc(file);
+                Thread.Sleep(200);
+                return SettingsUtils.LoadSettings()?.TryGetValue("BackupLocation", out var saved) == true && (string) saved == "D:\\Backups";
+            }, 60000));
 
             var settings = new Settings();
             settings.Init();

@@ -69,8 +69,9 @@ namespace TallaTec.Properties {
         {
             D.Func();
             base.Save();
-            var settings = new Dictionary<string, object>(_settings);
-            Task.Factory.StartNew(() => { SettingsUtils.SaveSettings(settings); });
+            // Each write takes the settings as they are when it runs, one write at a time, so a save
+            // that runs late cannot put older values over newer ones.
+            Task.Factory.StartNew(() => { lock (defaultInstance) { SettingsUtils.SaveSettings(new Dictionary<string, object>(_settings)); } });
         }
 
         public object GetDefaultValue(string propertyName)
