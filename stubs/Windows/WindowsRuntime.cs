@@ -75,9 +75,43 @@ namespace Windows.Security.Credentials.UI
 
 namespace Windows.Services.Store
 {
-    public sealed class StoreContext
+    using System;
+    using System.Runtime.Remoting;
+    using System.Runtime.Remoting.Messaging;
+    using System.Runtime.Remoting.Proxies;
+
+    /// <summary>
+    /// The Store's context. As the Windows Runtime object does, it also takes the cast to a COM
+    /// interface such as IInitializeWithWindow: GetDefault hands out a proxy that runs this class's
+    /// own members and returns at once from any interface call.
+    /// </summary>
+    public sealed class StoreContext : MarshalByRefObject
     {
-        public static StoreContext GetDefault() => new StoreContext();
+        public static StoreContext GetDefault() => (StoreContext)new ContextProxy(new StoreContext()).GetTransparentProxy();
+
+        private sealed class ContextProxy : RealProxy, IRemotingTypeInfo
+        {
+            private readonly StoreContext _context;
+
+            public ContextProxy(StoreContext context) : base(typeof(StoreContext))
+            {
+                _context = context;
+            }
+
+            public string TypeName { get; set; }
+
+            public bool CanCastTo(Type fromType, object o) => true;
+
+            public override IMessage Invoke(IMessage msg)
+            {
+                var call = (IMethodCallMessage)msg;
+                if (call.MethodBase.DeclaringType.IsInstanceOfType(_context))
+                {
+                    return RemotingServices.ExecuteMessage(_context, call);
+                }
+                return new ReturnMessage(null, null, 0, call.LogicalCallContext, call);
+            }
+        }
 
         public IAsyncOperation<StoreAppLicense> GetAppLicenseAsync() =>
             new IAsyncOperation<StoreAppLicense>(new StoreAppLicense());

@@ -15,7 +15,7 @@ using static TallaTec.Tests.ProgramFixture;
 
 namespace TallaTec.Tests
 {
-    /// <summary>The jobs that keep a database safe: auto-backup, the update check and the compromised-password check.</summary>
+    /// <summary>The jobs that keep a database safe: auto-backup, the update check, the compromised-password check and the premium check.</summary>
     [Collection("Program")]
     public class MaintenanceTests
     {
@@ -50,6 +50,21 @@ namespace TallaTec.Tests
             Assert.Equal(File.ReadAllBytes(db.Path), File.ReadAllBytes(backup));
             Assert.False(Settings.Default.LastBackupFailed);
             Assert.InRange(AutoBackupModel.Instance.GetNextBackupTime(), DateTime.Now.AddDays(7).AddMinutes(-1), DateTime.Now.AddDays(7));
+        }
+
+        [Fact]
+        public void PremiumIsRevokedWhenTheStoreHoldsNoLicenceAndAPurchaseIsNotMade()
+        {
+            // Paid beforehand, as a stored setting would say; the Store (its stand-in) holds no licence.
+            typeof(PremiumModel).GetProperty("IsPurchased").SetValue(PremiumModel.Instance, true);
+            Settings.Default.Premium = true;
+
+            PremiumModel.Instance.Check();
+            WaitWhile(() => PremiumModel.Instance.IsPurchased || Settings.Default.Premium);
+
+            Assert.False(PremiumModel.Instance.Purchase(out var error));
+            Assert.Null(error);
+            Assert.False(PremiumModel.Instance.IsPremium);
         }
 
         [Fact]

@@ -7,7 +7,6 @@ using TallaTec.Models;
 using TallaTec.Properties;
 using TallaTec.Strings;
 using TallaTec.Support;
-using TallaTec.Ui.Dialogs;
 using WPFCustomMessageBox;
 
 namespace TallaTec.Ui.Options
@@ -33,18 +32,13 @@ namespace TallaTec.Ui.Options
 
         public bool Hello
         {
-            get => MiscUtils.IsUwp() && PremiumModel.Instance.IsPremium && Settings.Default.HelloForAutofill;
+            get => MiscUtils.IsUwp() && Settings.Default.HelloForAutofill;
             set
             {
                 if (value && !HelloModel.IsAvailable())
                 {
                     var message = $"{StringModel.GetString("hello_config_error")}\n{StringModel.GetString("hello_config_error_2")}";
                     CustomMessageBox.Show(Window.GetWindow(this), message, StringModel.GetString("error_title"), MessageBoxButton.OK, MessageBoxImage.Exclamation);
-                    return;
-                }
-                if (value && !PremiumModel.Instance.IsPremium)
-                {
-                    new PremiumDialog {Owner = Window.GetWindow(this)}.ShowDialog();
                     return;
                 }
                 Settings.Default.HelloForAutofill = value;
