@@ -8,6 +8,7 @@ using Newtonsoft.Json;
 using TallaTec.Autofill;
 using TallaTec.Database;
 using TallaTec.Database.Xml;
+using TallaTec.Models;
 using TallaTec.Properties;
 using Xunit;
 using static TallaTec.Tests.ProgramFixture;
@@ -146,6 +147,30 @@ namespace TallaTec.Tests
             {
                 Settings.Default.FastUnlock = 0;
                 Settings.Default.AskPassword = 30;
+            }
+        }
+
+        [Fact]
+        public void FastUnlockIsRefusedOnceTheRequiredDaysHavePassedUntilTheWholePasswordIsTyped()
+        {
+            Settings.Default.FastUnlock = 1;
+            Settings.Default.RequirePassword = 5;
+            try
+            {
+                Unlocked();
+                Assert.True(UnlockModel.CanFastUnlock());
+
+                Settings.Default.LastPasswordRequest = DateTime.Now.AddDays(-5).AddMinutes(-1);
+                Assert.False(UnlockModel.CanFastUnlock());
+                Assert.False(Send(new AutofillRequest {type = "can_fast_unlock"}).success);
+
+                Assert.NotNull(Send(new AutofillRequest {type = "authenticate", password = "secret"}).token);
+                Assert.True(UnlockModel.CanFastUnlock());
+            }
+            finally
+            {
+                Settings.Default.FastUnlock = 0;
+                Settings.Default.RequirePassword = 10;
             }
         }
 

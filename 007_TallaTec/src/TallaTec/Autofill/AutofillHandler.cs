@@ -329,6 +329,7 @@ namespace TallaTec.Autofill
             var password = AutofillCipher.DecryptProtectedString(request.password, aes);
             if (ValidatePassword(password))
             {
+                UnlockModel.OnPasswordEntered();
                 response.success = true;
 
                 var token = new AutofillToken(Properties.Settings.Default.AskPassword);

@@ -28,7 +28,7 @@ namespace TallaTec.Hello
 			}
 			else
 			{
-				return IsAvailable() && ( databaseModel.IsLoaded || PasswordStore.HasPassword( databaseModel.Name ) );
+				return IsAvailable() && !UnlockModel.IsPasswordRequired && ( databaseModel.IsLoaded || PasswordStore.HasPassword( databaseModel.Name ) );
 			}
 		}
 

@@ -3,7 +3,8 @@
  * master passwords through SelfEraseModel, and keeps the main database's password in the
  * PasswordStore when it may be opened without typing it: by Windows Hello (kept with no key, DPAPI
  * alone) or by fast unlock from the browser extension (kept under the first characters of the
- * password, which the extension asks for).
+ * password, which the extension asks for). Neither serves once Settings.RequirePassword days have
+ * passed since the whole password was last typed (Settings.LastPasswordRequest).
  */
 using System;
 using TallaTec.Database;
@@ -89,9 +90,19 @@ namespace TallaTec.Models
             }
         }
 
+        /// <summary>The whole master password was typed, at the lock window or in the extension.</summary>
+        public static void OnPasswordEntered()
+        {
+            Settings.Default.LastPasswordRequest = DateTime.Now;
+            Settings.Default.Save();
+        }
+
+        /// <summary>True once RequirePassword days have passed since the whole password was last typed.</summary>
+        public static bool IsPasswordRequired => DateTime.Now >= Settings.Default.LastPasswordRequest.AddDays(Settings.Default.RequirePassword);
+
         public static bool CanFastUnlock()
         {
-            return !IsHelloOn && FastUnlockLength > 0 && PasswordStore.HasPassword(DatabaseManager.MAIN_DATABASE_NAME);
+            return !IsHelloOn && FastUnlockLength > 0 && !IsPasswordRequired && PasswordStore.HasPassword(DatabaseManager.MAIN_DATABASE_NAME);
         }
 
         /// <summary>The master password for the first characters the extension sent, or null.</summary>

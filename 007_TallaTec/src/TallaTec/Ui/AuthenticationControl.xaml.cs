@@ -73,7 +73,7 @@ namespace TallaTec.Ui
             }
         }
 
-        private void Authenticate(ProtectedString password)
+        private void Authenticate(ProtectedString password, bool typed = false)
         {
             D.Func();
 
@@ -86,6 +86,10 @@ namespace TallaTec.Ui
             if (databaseModel.ValidatePassword(password))
             {
                 _passwordControl.Reset();
+                if (typed)
+                {
+                    UnlockModel.OnPasswordEntered();
+                }
                 if (ShouldLoadExtraDatabases)
                 {
                     DatabaseManager.Instance.LoadExtraDatabases(true);
@@ -103,7 +107,7 @@ namespace TallaTec.Ui
             var password = _passwordControl.Password;
             if (!ProtectedString.IsNullOrEmpty(password))
             {
-                Authenticate(password);
+                Authenticate(password, true);
             }
         }
 

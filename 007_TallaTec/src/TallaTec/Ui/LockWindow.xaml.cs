@@ -15,6 +15,8 @@ using TallaTec.Support;
 using System;
 using System.Windows;
 using System.Windows.Input;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
 using WPFCustomMessageBox;
 
 namespace TallaTec.Ui {
@@ -37,6 +39,12 @@ namespace TallaTec.Ui {
             D.Func();
             Instance = this;
             InitializeComponent();
+
+            // The texture chosen in Options (Appearance), tiled behind the password entry.
+            var texture = new BitmapImage(new Uri(AppearanceModel.Textures[Settings.Default.LockScreenTexture]));
+            Background = new ImageBrush(texture) {
+                TileMode = TileMode.Tile, ViewportUnits = BrushMappingMode.Absolute, Viewport = new Rect(0, 0, texture.Width, texture.Height)
+            };
 
             // Extra databases are requested only when IsDefaultDatabase reports false.
             _authenticationControl.ShouldLoadExtraDatabases = !EntryStateModel.IsDefaultDatabase("");
