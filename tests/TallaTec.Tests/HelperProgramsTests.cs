@@ -13,9 +13,12 @@ namespace TallaTec.Tests
 
         static string Output(string file) => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file);
 
-        static void RunMono(string exe)
+        static void RunMono(string exe, string path = null)
         {
-            using (var p = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\"") { UseShellExecute = false }))
+            var start = new ProcessStartInfo("mono", "\"" + exe + "\"") { UseShellExecute = false };
+            if (path != null)
+                start.EnvironmentVariables["PATH"] = path;
+            using (var p = Process.Start(start))
             {
                 Assert.True(p.WaitForExit(60000));
                 Assert.Equal(0, p.ExitCode);
@@ -62,6 +65,25 @@ namespace TallaTec.Tests
             for (int i = 0; i < 50 && !File.Exists(marker); i++)
                 System.Threading.Thread.Sleep(100);
             Assert.Equal("/auto-start", File.ReadAllText(marker).Trim());
+            Directory.Delete(root, true);
+        }
+
+        [Fact]
+        public void OskHelperStartsTheOnScreenKeyboardAndExitsCleanlyWithoutOne()
+        {
+            string root = Path.Combine(Path.GetTempPath(), "osk-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(root);
+            RunMono(Output("OskHelper.exe"), "/usr/bin:/bin"); // no osk.exe anywhere
+
+            // A stand-in for osk.exe on the PATH that writes down that it ran.
+            string marker = Path.Combine(root, "started.txt");
+            File.WriteAllText(Path.Combine(root, "osk.exe"), "#!/bin/sh\ntouch '" + marker + "'\n");
+            Process.Start("chmod", "+x \"" + Path.Combine(root, "osk.exe") + "\"").WaitForExit();
+            RunMono(Output("OskHelper.exe"), root + ":/usr/bin:/bin");
+
+            for (int i = 0; i < 50 && !File.Exists(marker); i++)
+                System.Threading.Thread.Sleep(100);
+            Assert.True(File.Exists(marker));
             Directory.Delete(root, true);
         }
     }

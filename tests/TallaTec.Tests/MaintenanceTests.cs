@@ -73,8 +73,9 @@ namespace TallaTec.Tests
             using (var forged = new UpdateFeedServer(new RSACryptoServiceProvider(2048)))
             using (var feed = new UpdateFeedServer())
             {
-                forged.Publish("https://forged.example/", new Version(99, 0));
-                feed.Publish("https://download.example/", new Version(99, 1), new Version(0, 0));
+                var running = typeof(UpdateModel).Assembly.GetName().Version;
+                forged.Publish("https://forged.example/", new Version(running.Major + 1, 0));
+                feed.Publish("https://download.example/", new Version(running.Major + 1, 1), new Version(running.Major, running.Minor));
 
                 Settings.Default.UpdatesUrl = forged.Url;
                 UpdateModel.Instance.CheckForUpdates(true);
@@ -85,7 +86,7 @@ namespace TallaTec.Tests
                 UpdateModel.Instance.CheckForUpdates(true);
                 WaitWhile(() => UpdateModel.Instance.IsChecking);
                 Assert.True(UpdateModel.Instance.IsUpdateAvailable);
-                Assert.Equal(new[] {99}, UpdateModel.Instance.Versions.Select(v => v.Major));
+                Assert.Equal(new[] {running.Major + 1}, UpdateModel.Instance.Versions.Select(v => v.Major));
                 Assert.Equal("https://download.example/", UpdateModel.Instance.DownloadLink);
             }
         }

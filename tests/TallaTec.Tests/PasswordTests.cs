@@ -48,6 +48,8 @@ namespace TallaTec.Tests
             var memorable = generator.GetPassword(16, PasswordGenerator.MEMORABLE_TYPE);
             Assert.Equal(16, memorable.Length);
             Assert.Matches($"^[A-Za-z]{{4,8}}[1-9][0-9]{{0,3}}({AnyOf(Settings.Default.SeparatorAlphabet)}[A-Za-z]*)+$", memorable);
+            // The longest is mostly words too, not padding.
+            Assert.InRange(generator.GetPassword(64, PasswordGenerator.MEMORABLE_TYPE).Count(char.IsLetter), 48, 64);
             Assert.Matches("^(?=.*[a-z])(?=.*[A-Z])(?=.*[0-9])[A-Za-z0-9]{12}$", generator.GetPassword(12, PasswordGenerator.LETTERS_AND_NUMBERS_TYPE));
             var random = generator.GetPassword(8, PasswordGenerator.RANDOM_TYPE);
             Assert.Matches($"^(?=.*[a-z])(?=.*[A-Z])(?=.*[0-9])(?=.*{AnyOf(Settings.Default.SymbolsAlphabet)}).{{8}}$", random);
