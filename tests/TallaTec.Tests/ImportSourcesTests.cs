@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using System.Text;
 using TallaTec.Database;
@@ -68,6 +69,14 @@ namespace TallaTec.Tests
         {
             var format = ImportFormatFactory.Instance.GetFormat(source);
             Assert.Equal(cards, Cards(ImportTests.Import(format, ("export.csv", Encoding.UTF8.GetBytes(export)))));
+        }
+
+        [Fact]
+        public void AFileWhoseFirstLineNamesNoneOfTheSourcesColumnsFailsTheImport()
+        {
+            var keePassXml = "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<KeePassFile><Root><Group><Entry/></Group></Root></KeePassFile>\n";
+            Assert.Throws<InvalidDataException>(() => ImportTests.Import(ImportFormatFactory.Instance.GetFormat("LastPass"),
+                ("export.csv", Encoding.UTF8.GetBytes(keePassXml))));
         }
     }
 }

@@ -118,6 +118,8 @@ namespace TallaTec.Tests
                 Assert.True(label.ContainsCard(db.Model.GetCard(leaked)));
                 Assert.False(label.ContainsCard(db.Model.GetCard(safe)));
                 Assert.NotEqual(default, CompromisedPasswordsModel.Instance.LastCheckTime);
+                // The hashes found are kept protected: the breached password's SHA-1 is not in the file.
+                Assert.DoesNotContain("B7A875FC1EA228B9061041B7CEC4BD3C52AB3CE3", File.ReadAllText(Path.Combine(DataDir, "TallaTecCompromised.dat")));
             }
         }
     }

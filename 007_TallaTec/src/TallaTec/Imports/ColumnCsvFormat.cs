@@ -1,6 +1,7 @@
 /*
  * The base of the CSV exports whose columns are known by their names: the first line of the file
- * names them (or Headers does, for an export without that line) and Columns tells what each holds:
+ * names them (or Headers does, for an export without that line; a first line naming none of them
+ * fails the import) and Columns tells what each holds:
  * the card's title, notes, login, password, website, one-time password, folder (a label) or star.
  * A column that Columns does not name becomes a field of its own, typed by its name.
  */
@@ -63,6 +64,11 @@ namespace TallaTec.Imports
                 parser.TextFieldType = FieldType.Delimited;
                 parser.Delimiters = new[] {Headers == null ? GetDelimiter(text) : ","};
                 var headers = Headers ?? parser.ReadFields() ?? new string[0];
+                // A first line that names none of the columns is not this source's export.
+                if (Headers == null && !headers.Any(h => Columns.ContainsKey(h.Trim().ToLowerInvariant())))
+                {
+                    throw new InvalidDataException(StringModel.GetString("wrong_database_format_error"));
+                }
 
                 while (!parser.EndOfData)
                 {

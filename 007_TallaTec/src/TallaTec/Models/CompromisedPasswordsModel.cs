@@ -2,7 +2,8 @@
  * Checks the passwords of the loaded databases against a breached-password range service
  * (Settings.CompromisedPasswordsUrl): for each password only the first five hex digits of its
  * SHA-1 are sent, and the service answers the suffixes of the breached hashes with that prefix.
- * The hashes found and the time of the last check are kept in TallaTecCompromised.json.
+ * The hashes found and the time of the last check are kept in TallaTecCompromised.dat, protected for
+ * the current user as the generator's history is (the hashes tell the breached passwords).
  */
 using System;
 using System.Collections.Generic;
@@ -22,7 +23,7 @@ namespace TallaTec.Models
 {
     public class CompromisedPasswordsModel
     {
-        private const string FILE_NAME = "TallaTecCompromised.json";
+        private const string FILE_NAME = "TallaTecCompromised.dat";
 
         private class Data
         {
@@ -54,7 +55,8 @@ namespace TallaTec.Models
                 try
                 {
                     var file = FileUtils.LoadFile(DatabaseUtils.GetPath(FILE_NAME));
-                    _data = file == null ? null : JsonConvert.DeserializeObject<Data>(Encoding.UTF8.GetString(file));
+                    _data = file == null ? null : JsonConvert.DeserializeObject<Data>(Encoding.UTF8.GetString(
+                        ProtectedData.Unprotect(file, null, DataProtectionScope.CurrentUser)));
                 }
                 catch (Exception e)
                 {
@@ -124,7 +126,8 @@ namespace TallaTec.Models
                 }
 
                 _data = new Data {LastCheckTime = DateTime.UtcNow, Hashes = found};
-                FileUtils.SaveFile(DatabaseUtils.GetPath(FILE_NAME), Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(_data)));
+                FileUtils.SaveFile(DatabaseUtils.GetPath(FILE_NAME), ProtectedData.Protect(
+                    Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(_data)), null, DataProtectionScope.CurrentUser));
                 _cancel = null;
                 NotifyUtils.Async(CheckPasswordsCompleted, (long) found.Count);
                 NotifyUtils.Async(DataUpdated);
