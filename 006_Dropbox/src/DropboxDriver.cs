@@ -72,6 +72,8 @@ namespace Dropbox
 				DebugLog.Error ( ex );
 			}
 
+			_client = null;
+
 			return false;
 		}
 
@@ -91,6 +93,8 @@ namespace Dropbox
 			catch ( Exception ex )
 			{
 				DebugLog.Error ( ex );
+
+				_client = null;
 
 				NotifyAuthenticationCompleted ( false );
 			}
