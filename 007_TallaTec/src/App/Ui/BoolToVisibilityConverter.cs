@@ -16,9 +16,9 @@ namespace App.Ui
                 var v = value[i];
                 if (v is bool)
                     result = result && (bool) v;
-                else if (v is bool?)
+                else if (v is bool? || v == null || v == DependencyProperty.UnsetValue)
                 {
-                    var nullable = (bool?) v;
+                    var nullable = v as bool?;
                     result = result && nullable.GetValueOrDefault();
                 }
                 else
