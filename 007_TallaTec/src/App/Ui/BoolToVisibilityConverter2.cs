@@ -16,7 +16,7 @@ namespace App.Ui
 			}
 			else
 			{
-				if (!(value is bool?))
+				if (value != null && !(value is bool?))
 				{
 					throw new InvalidOperationException(StringTable.Get(-30535793));
 				}
