@@ -191,6 +191,7 @@ namespace App.Ui
 			CardService.caf().cai(new Action(OnSelectionChanged));
 			CardService.caf().cak(new Action(OnSearchQueryChanged));
 			DatabaseManager.bwa().bwd(new Action(OnDatabaseFilterChanged));
+			CardList.ItemContainerGenerator.StatusChanged -= OnItemContainerStatusChanged;
 		}
 
 		public bool HasSelection()
