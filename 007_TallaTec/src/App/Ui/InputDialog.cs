@@ -1,8 +1,9 @@
+using System.ComponentModel;
 using System.Windows;
 
 namespace App.Ui
 {
-    public sealed partial class InputDialog : Window
+    public sealed partial class InputDialog : Window, INotifyPropertyChanged
     {
         public string Prompt
         {
@@ -14,6 +15,7 @@ namespace App.Ui
             set
             {
                 this.prompt = value;
+                this.RaisePropertyChanged("Prompt");
             }
         }
 
@@ -27,6 +29,7 @@ namespace App.Ui
             set
             {
                 this.text = value;
+                this.RaisePropertyChanged("Text");
             }
         }
 
@@ -44,6 +47,17 @@ namespace App.Ui
         private void OnCancelClick(object sender, RoutedEventArgs e)
         {
             this.DialogResult = new bool?(false);
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        private void RaisePropertyChanged(string propertyName)
+        {
+            PropertyChangedEventHandler handler = this.PropertyChanged;
+            if (handler != null)
+            {
+                handler(this, new PropertyChangedEventArgs(propertyName));
+            }
         }
 
         private string prompt;
