@@ -201,11 +201,13 @@ namespace App.Ui
 				if (!string.IsNullOrEmpty(text) && File.Exists(text))
 				{
 					FileInfo fileInfo = new FileInfo(text);
-					FileSystemWatcher fileSystemWatcher = new FileSystemWatcher(fileInfo.Directory.FullName, fileInfo.Name);
-					File.Delete(text);
-					if (File.Exists(text))
+					using (FileSystemWatcher fileSystemWatcher = new FileSystemWatcher(fileInfo.Directory.FullName, fileInfo.Name))
 					{
-						fileSystemWatcher.WaitForChanged(WatcherChangeTypes.Deleted);
+						File.Delete(text);
+						if (File.Exists(text))
+						{
+							fileSystemWatcher.WaitForChanged(WatcherChangeTypes.Deleted);
+						}
 					}
 					Log.atx(new object[]
 					{
