@@ -192,6 +192,7 @@ namespace App.Ui
             ImportService.Instance().RemoveImportSucceeded(OnImportSucceeded);
             ImportService.Instance().RemoveImportFailed(OnImportFailed);
 
+            EventBus.Instance().RemoveExportStarted(OnExportStarted);
             EventBus.Instance().RemoveExportSucceeded(OnExportSucceeded);
             EventBus.Instance().RemoveExportFailed(OnExportFailed);
 
@@ -694,6 +695,7 @@ namespace App.Ui
         private void OnMenuButtonClick(object sender, RoutedEventArgs e)
         {
             MenuPopup.IsOpen = true;
+            MenuPopup.Closed -= OnMenuPopupClosed;
             MenuPopup.Closed += OnMenuPopupClosed;
         }
 
