@@ -176,6 +176,7 @@ namespace App.Ui
         private bool isShown;
         private PromptWindow promptWindow;
         private bool isChecking;
+        private bool isCheckStarted;
         private System.Collections.Generic.Dictionary<string, string> profiles;
 
         private void OnOkClick(object sender, RoutedEventArgs e)
@@ -185,11 +186,17 @@ namespace App.Ui
             SaveSettings();
 
             isChecking = true;
+            isCheckStarted = false;
             UpdateState();
             promptWindow = new PromptWindow() { Prompt = Localizer.btb(StringTable.ano(-30454518)) };
             promptWindow.SetOkCallback(OnPromptOk);
             promptWindow.Owner = Window.GetWindow(this);
             promptWindow.ShowDialog();
+            if (!isCheckStarted)
+            {
+                isChecking = false;
+                UpdateState();
+            }
         }
 
         private void OnCancelClick(object sender, RoutedEventArgs e)
@@ -242,6 +249,7 @@ namespace App.Ui
 
         void OnPromptOk()
         {
+            isCheckStarted = true;
             System.Threading.Tasks.Task.Factory.StartNew(RunCheck, System.Threading.Tasks.TaskCreationOptions.LongRunning);
         }
 
