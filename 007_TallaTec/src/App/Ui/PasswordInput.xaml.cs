@@ -52,7 +52,7 @@ namespace App.Ui
 		{
 			get
 			{
-				if (!plainTextBox.IsVisible)
+				if (plainTextBox.Visibility != Visibility.Visible)
 				{
 					return SecurePassword.Create(passwordBox.SecurePassword);
 				}
@@ -62,7 +62,7 @@ namespace App.Ui
 
         public string GetPasswordText()
         {
-            if (!plainTextBox.IsVisible)
+            if (plainTextBox.Visibility != Visibility.Visible)
             {
                 return passwordBox.Password;
             }
