@@ -29,6 +29,8 @@ namespace App.Ui {
 
         private Passwords.PasswordStrength _password_strength;
 
+        private int _password_version;
+
         private Passwords.PasswordStrength get_Strength () {
             return _password_strength;
         }
@@ -145,6 +147,7 @@ namespace App.Ui {
 
         private void Password_Change () {
             var password = Password;
+            var version = ++_password_version;
 
             if (string.IsNullOrEmpty( password ))
                 set_Strength( null );
@@ -152,7 +155,7 @@ namespace App.Ui {
                 Task.Run( () => {
                     var value = Passwords.PasswordStrength.Try_Password( password );
 
-                    Dispatcher?.BeginInvoke( new Action( () => set_Strength( value ) ), DispatcherPriority.Loaded );
+                    Dispatcher?.BeginInvoke( new Action( () => { if (version == _password_version) set_Strength( value ); } ), DispatcherPriority.Loaded );
                 } );
             }
         }
