@@ -169,7 +169,7 @@ namespace App.Ui {
 				LabelNames.Add(label.Name);
 			}
 			int index=labelIds.FindIndex(HandlerCache.cachedPredicate ?? (HandlerCache.cachedPredicate=new System.Predicate<int>(HandlerCache.Instance.MatchesDefaultLabel)));
-			selectedLabelIndex=index!=-1 ? index : 1;
+			selectedLabelIndex=index!=-1 ? index : 0;
 		}
 		private static string GetDisplayName (string culture) {
 			try {
