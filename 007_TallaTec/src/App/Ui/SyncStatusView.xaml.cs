@@ -32,7 +32,7 @@ namespace App.Ui
 			DataService.GetInstance().RemoveSyncFailedHandler(OnSyncFailed);
 			AccountContext.GetInstance().RemoveAccountChangedHandler(OnAccountChanged);
 			AccountContext.GetInstance().RemoveAccountUpdatedHandler(OnAccountUpdated);
-			AppUnlock.GetInstance().AddStateChangedHandler(OnUnlockStateChanged);
+			AppUnlock.GetInstance().RemoveStateChangedHandler(OnUnlockStateChanged);
 		}
 
 		private void OnAccountUpdated()
