@@ -44,6 +44,11 @@ namespace TallaTec.Autofill
                 return null;
             }
 
+            if (input.Length == 0)
+            {
+                return ProtectedString.FromUTF8Bytes(new byte[0]);
+            }
+
             using (var decryptor = aes.CreateDecryptor())
             {
                 var inputBytes = Convert.FromBase64String(input);
