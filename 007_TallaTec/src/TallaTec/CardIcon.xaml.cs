@@ -174,6 +174,7 @@ namespace TallaTec
         {
             if (IconData != null && website == IconData.Website)
             {
+                WebsiteIconModel.Instance.IconDownloaded -= OnWebsiteIconDownloaded;
                 var alreadyDownloading = false;
                 WebsiteIcon = WebsiteIconModel.Instance.GetIcon(IconData.Website, out alreadyDownloading);
                 State = WebsiteIcon != null ? WEBSITE_ICON_STATE : SYMBOL_STATE;
@@ -252,6 +253,7 @@ namespace TallaTec
                     }
                     else if (alreadyDownloading)
                     {
+                        WebsiteIconModel.Instance.IconDownloaded -= OnWebsiteIconDownloaded;
                         WebsiteIconModel.Instance.IconDownloaded += OnWebsiteIconDownloaded;
                         State = DOWNLOADING_STATE;
                         return;
