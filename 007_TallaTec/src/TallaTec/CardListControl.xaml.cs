@@ -211,6 +211,8 @@ namespace TallaTec
 			CardListModel.Instance.CurrentCardUpdated -= OnCardListCurrentCardUpdated;
 			CardListModel.Instance.SearchQueryUpdated -= OnSearchQueryUpdated;
 			LabelListModel.Instance.CurrentLabelUpdated -= OnLabelListCurrentLabelUpdated;
+
+			_cardListBox.ItemContainerGenerator.StatusChanged -= OnItemContainerGeneratorStatusChanged;
 		}
 
 		public bool HasSelectedCards()
