@@ -2,7 +2,8 @@
  * Stand-in for the files routes and types of the Dropbox.Api package (namespace Dropbox.Api.Files), which is not
  * served here: only the members that Clouds/Dropbox/DropboxDriver.cs calls or reads. Each call is one request of the
  * Dropbox API v2 through DropboxClient: files/get_metadata, list_folder and delete_v2 (RPC), download and upload
- * (content). Only get_metadata turns its 409 into an ApiException (GetMetadataError); the others' errors stay plain.
+ * (content). get_metadata and delete_v2 turn their 409 into an ApiException (GetMetadataError, DeleteError); the
+ * others' errors stay plain.
  */
 using System;
 using System.Collections.Generic;
@@ -64,7 +65,8 @@ namespace Dropbox.Api.Files
 
         public async Task<DeleteResult> DeleteV2Async(string path)
         {
-            await _client.RpcAsync("2/files/delete_v2", new { path });
+            await _client.RpcAsync("2/files/delete_v2", new { path }, answer =>
+                new ApiException<DeleteError>(new DeleteError(answer["error"]), (string) answer["error_summary"]));
             return new DeleteResult();
         }
     }
@@ -148,6 +150,31 @@ namespace Dropbox.Api.Files
         public class Path
         {
             internal Path(LookupError value)
+            {
+                Value = value;
+            }
+
+            public LookupError Value { get; }
+        }
+    }
+
+    public class DeleteError
+    {
+        internal DeleteError(JToken error)
+        {
+            if ((string) error[".tag"] == "path_lookup")
+            {
+                AsPathLookup = new PathLookup(new LookupError((string) error["path_lookup"][".tag"]));
+            }
+        }
+
+        public bool IsPathLookup => AsPathLookup != null;
+
+        public PathLookup AsPathLookup { get; }
+
+        public class PathLookup
+        {
+            internal PathLookup(LookupError value)
             {
                 Value = value;
             }

@@ -280,8 +280,8 @@ namespace TallaTec.Clouds.Dropbox
         }
 
         /// <summary>
-        /// Unwraps the AggregateException from Result and recognizes only a not_found path error
-        /// from GetMetadata.
+        /// Unwraps the AggregateException from Result and recognizes a not_found path error from
+        /// GetMetadata or DeleteV2.
         /// </summary>
         private bool IsFileNotFound(Exception ex)
         {
@@ -293,6 +293,11 @@ namespace TallaTec.Clouds.Dropbox
             if (ex is ApiException<GetMetadataError> gme)
             {
                 return gme.ErrorResponse.IsPath && gme.ErrorResponse.AsPath.Value.IsNotFound;
+            }
+
+            if (ex is ApiException<DeleteError> de)
+            {
+                return de.ErrorResponse.IsPathLookup && de.ErrorResponse.AsPathLookup.Value.IsNotFound;
             }
 
             return false;
