@@ -275,6 +275,7 @@ namespace TallaTec.Clouds.WebDAV
             if (result.IsSuccessful)
             {
                 byte[] buffer = new byte[10240];
+                using (result.Stream)
                 using (MemoryStream stream = new MemoryStream())
                 {
                     int len;
