@@ -12,6 +12,7 @@ namespace TallaTec.Database
     {
         private string       _fileName;
         private JObject      _json;
+        private readonly object _lock = new object();
 
         public DatabaseConfig(string databaseName)
         {
@@ -38,7 +39,10 @@ namespace TallaTec.Database
             D.Func();
 
             DatabaseUtils.Delete(this._fileName);
-            this._json = new JObject();
+            lock (this._lock)
+            {
+                this._json = new JObject();
+            }
         }
 
 
@@ -70,7 +74,7 @@ namespace TallaTec.Database
 
             string json;
 
-            lock (this._json)
+            lock (this._lock)
             {
                 json = this._json.ToString(Formatting.Indented);
             }
@@ -81,7 +85,7 @@ namespace TallaTec.Database
 
         public void SetValue<T>(string key, T value)
         {
-            lock (this._json)
+            lock (this._lock)
             {
                 this._json.Remove(key);
                 if (value != null)
@@ -102,9 +106,12 @@ namespace TallaTec.Database
         {
             try
             {
-                if (this._json.TryGetValue(key, out var val))
+                lock (this._lock)
                 {
-                    return val.ToObject<T>();
+                    if (this._json.TryGetValue(key, out var val))
+                    {
+                        return val.ToObject<T>();
+                    }
                 }
             }
             catch (Exception)
@@ -115,7 +122,7 @@ namespace TallaTec.Database
 
         public void Remove(string key)
         {
-            lock (this._json)
+            lock (this._lock)
             {
                 this._json.Remove(key);
             }
@@ -127,7 +134,10 @@ namespace TallaTec.Database
         {
             D.Func();
 
-            this._json = new JObject();
+            lock (this._lock)
+            {
+                this._json = new JObject();
+            }
             SaveConfig();
         }
 
@@ -135,7 +145,7 @@ namespace TallaTec.Database
         {
             var keys = new List<string>();
 
-            lock (this._json)
+            lock (this._lock)
             {
                 foreach (var pair in this._json.Properties())
                 {
