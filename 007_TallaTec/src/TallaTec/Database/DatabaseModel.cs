@@ -89,6 +89,7 @@ namespace TallaTec.Database
         public void OnRenameDatabaseFailed(string error)
         {
             D.Func();
+            SavePassword(Password);
             NotifyUtils.Async(RenameDatabaseFailed, error);
         }
         
