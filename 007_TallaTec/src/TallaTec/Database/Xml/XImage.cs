@@ -78,10 +78,11 @@ namespace TallaTec.Database.Xml
             {
                 try
                 {
-                    _element.Value = Convert.ToBase64String(data);
+                    _element.Value = data == null ? string.Empty : Convert.ToBase64String(data);
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
+                    D.Error(e);
                 }
 
                 return this;
