@@ -390,7 +390,11 @@ namespace TallaTec.GDrive
             // requested fields make the response carry the new checksum.
             var request = _service.Files.Update(null, updatingFile.Id, new MemoryStream(data), CONTENT_TYPE);
             request.Fields = FILE_ATTRIBUTES;
-            request.Upload();
+            var progress = request.Upload();
+            if (progress.Status == UploadStatus.Failed && progress.Exception != null)
+            {
+                throw progress.Exception;
+            }
 
             var resultFile = request.ResponseBody;
             if (resultFile != null)
@@ -420,7 +424,11 @@ namespace TallaTec.GDrive
 
             var request = _service.Files.Create(file, new MemoryStream(data), CONTENT_TYPE);
             request.Fields = FILE_ATTRIBUTES;
-            request.Upload();
+            var progress = request.Upload();
+            if (progress.Status == UploadStatus.Failed && progress.Exception != null)
+            {
+                throw progress.Exception;
+            }
 
             // The response body holds the server-assigned checksum that becomes the first
             // revision.
