@@ -181,6 +181,8 @@ namespace TallaTec
                 // Null empties the ItemsControl, and disabling Clear stops the confirmation from
                 // being offered again.
                 Values = null;
+                _selectedValue = null;
+                IsCopyEnabled = false;
                 ShouldClear = true;
                 IsClearEnabled = false;
             }
