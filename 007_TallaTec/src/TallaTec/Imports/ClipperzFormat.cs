@@ -150,7 +150,7 @@ namespace TallaTec.Imports
             }
 
             string type;
-            if (!TYPES.TryGetValue(czField.type, out type))
+            if (czField.type == null || !TYPES.TryGetValue(czField.type, out type))
             {
                 type = "text";
             }
