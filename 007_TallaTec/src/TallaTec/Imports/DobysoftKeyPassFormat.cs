@@ -39,6 +39,7 @@ namespace TallaTec.Imports
 
             _labelIds.Clear();
             _colors.Clear();
+            _labelName = "Database";
         }
 
         public override void Convert(XDatabase database, Stream stream)
