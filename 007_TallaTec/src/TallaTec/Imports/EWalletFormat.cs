@@ -75,7 +75,7 @@ namespace TallaTec.Imports
             {"Driver's License Number", "user"},
             {"Policy Number", "insurance"},
             {"Social Security Number", "user"},
-            {"Vehical Number", "car"},
+            {"Vehicle Number", "car"},
             {"Serial Number", "cd"},
             {"URL", "web_site"},
         };
@@ -106,6 +106,10 @@ namespace TallaTec.Imports
 
             if (state != null)
             {
+                if (state is CardFieldState)
+                {
+                    state = state.EmptyLine(this);
+                }
                 state.ReadLine(this, CATEGORY_SIGNATURE);
             }
         }
