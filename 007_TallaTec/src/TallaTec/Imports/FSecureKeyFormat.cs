@@ -99,6 +99,7 @@ namespace TallaTec.Imports
             catch (Exception ex)
             {
                 D.Error(ex);
+                throw;
             }
         }
 
