@@ -126,7 +126,7 @@ namespace TallaTec.Imports
                     SetSymbol(GetCardSymbol(typeName, SYMBOLS, false)).
                     SetColor(GetCardColor(labelName)).
                     ResetUseWebsiteIcon().
-                    SetNotes(msFields[NOTES_INDEX]);
+                    SetNotes(msFields.Length > NOTES_INDEX ? msFields[NOTES_INDEX] : string.Empty);
 
                 var fieldNames = GetFieldNames(typeName);
                 for (var i = 0; i < FIELD_COUNT; i++)
