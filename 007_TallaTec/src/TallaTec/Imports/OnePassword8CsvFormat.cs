@@ -117,7 +117,7 @@ Use '1Password 8 (.1pux)' format for a complete data export.";
 
         private string SanitizeNotes(string notes)
         {
-            if (!string.IsNullOrEmpty(notes) && notes.StartsWith("\"") && notes.EndsWith("\""))
+            if (!string.IsNullOrEmpty(notes) && notes.Length >= 2 && notes.StartsWith("\"") && notes.EndsWith("\""))
             {
                 return notes.Substring(1, notes.Length - 2); // remove added quotes
             }
