@@ -145,8 +145,13 @@ namespace TallaTec.Imports
                     }
                     else if (key == TAGS_HEADER)
                     {
-                        foreach (var tag in value.Split(new[] { '\r', '\n', ',', ' ' }, StringSplitOptions.RemoveEmptyEntries))
+                        foreach (var rawTag in value.Split(new[] { '\r', '\n', ',' }, StringSplitOptions.RemoveEmptyEntries))
                         {
+                            var tag = rawTag.Trim();
+                            if (tag.Length == 0)
+                            {
+                                continue;
+                            }
                             var labelId = AddLabel(database, tag);
                             card.AddLabel(labelId);
                         }
