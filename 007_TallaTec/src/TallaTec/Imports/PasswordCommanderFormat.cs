@@ -71,6 +71,7 @@ namespace TallaTec.Imports
                         {
                             if (cardBuilder != null)
                             {
+                                cardBuilder.ResetUseWebsiteIcon();
                                 AddToDatabase(database, cardBuilder.Build());
                             }
 
