@@ -58,7 +58,8 @@ namespace TallaTec.Imports
         {
             D.Func();
             String labelName = ppFields[LABEL_INDEX];
-            int labelId = AddLabel(database, labelName);
+            bool hasLabel = !String.IsNullOrEmpty(labelName);
+            int labelId = hasLabel ? AddLabel(database, labelName) : 0;
             
             XCard.Builder cardBuilder = new XCard.Builder()
                 .SetTitle(ppFields[TITLE_INDEX])
@@ -74,7 +75,10 @@ namespace TallaTec.Imports
                     ppFields[FIRST_FIELD_INDEX + i * 3 + 2] == "1" ? "password" : GuessFieldType(ppFields[FIRST_FIELD_INDEX + i * 3]));
             }
 
-            cardBuilder.AddLabel(labelId);
+            if (hasLabel)
+            {
+                cardBuilder.AddLabel(labelId);
+            }
             AddToDatabase(database, cardBuilder.Build());
         }
 
