@@ -104,7 +104,7 @@ namespace TallaTec.Imports
                     }
                 }
 
-                for (var i = 0; i < FIELD_NAMES.Length; i++)
+                for (var i = 0; i < FIELD_NAMES.Length && i + FIRST_FIELD_INDEX < pwpFields.Length; i++)
                 {
                     var fieldName = FIELD_NAMES[i];
                     var fieldValue = pwpFields[i + FIRST_FIELD_INDEX];
