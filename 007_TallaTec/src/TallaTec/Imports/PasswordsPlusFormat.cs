@@ -98,7 +98,7 @@ namespace TallaTec.Imports
 
       string labelName = ppFields[LABEL_INDEX];
 
-      int labelId = AddLabel(database, labelName);
+      int labelId = string.IsNullOrEmpty(labelName) ? 0 : AddLabel(database, labelName);
 
       XCard.Builder builder = new XCard.Builder()
         .SetTitle(ppFields[TITLE_INDEX])
@@ -117,7 +117,10 @@ namespace TallaTec.Imports
         );
       }
 
-      builder.AddLabel(labelId);
+      if (!string.IsNullOrEmpty(labelName))
+      {
+        builder.AddLabel(labelId);
+      }
 
       AddToDatabase(database, builder.Build());
     }
