@@ -202,12 +202,12 @@ Note: Use the same steps to convert RoboForm identities and secure notes.";
         public static string XmlToString(string text)
         {
             return string.IsNullOrEmpty(text) ? text : text
-                .Replace(@"&amp;", @"&")
                 .Replace(@"&lt;", @"<")    
                 .Replace(@"&gt;", @">")    
                 .Replace(@"&quot;", "\"")  
                 .Replace(@"&nbsp;", @" ")
-                .Replace(@"&#39;", @"'");
+                .Replace(@"&#39;", @"'")
+                .Replace(@"&amp;", @"&");
         }
 
         public static string GetStringBetween(string text, int textPos, string start, string end)
