@@ -283,13 +283,14 @@ Note: Use the same steps to convert RoboForm identities and safenotes.";
 
         public static string CleanAmpTags(string text)
         {
-            return text.Replace(@"&amp;", @"&")
+            return text
                 .Replace(@"&lt;", @"<")    
                 .Replace(@"&gt;", @">")    
                 .Replace(@"&quot;", "\"")
                 .Replace(@"&nbsp;", @" ")
                 .Replace(@"&#39;", @"'")
-                .Replace(@"&shy;", @"");
+                .Replace(@"&shy;", @"")
+                .Replace(@"&amp;", @"&");
         }
 
         private string CleanInnerText(string text)
@@ -301,9 +302,9 @@ Note: Use the same steps to convert RoboForm identities and safenotes.";
 
         private string CleanInnerHtml(string text)
         {
-            return string.IsNullOrEmpty(text) ? "" : CleanAmpTags(text)
+            return string.IsNullOrEmpty(text) ? "" : CleanAmpTags(text
                 .Replace("<BR>", "\n")
-                .Replace("<br>", "\n");
+                .Replace("<br>", "\n"));
         }
     }
 }
