@@ -86,6 +86,10 @@ namespace TallaTec.Imports
 			{
 				// Websites are separated by EOL
 				string[] websites = s10Fields[WEBSITE_INDEX].Split(new[] {EOL}, StringSplitOptions.RemoveEmptyEntries);
+				if (websites.Length == 0)
+				{
+					websites = new[] { string.Empty };
+				}
 				foreach (string website in websites)
 				{
 					// Add a card for each website
@@ -108,7 +112,8 @@ namespace TallaTec.Imports
 					cardBuilder.AddField(StringModel.GetString("login_field"), s10Fields[LOGIN_INDEX], "login");
 					cardBuilder.AddField(StringModel.GetString("password_field"), s10Fields[PASSWORD_INDEX], "password");
 					// In S10 each website is followed by a space and some information
-					string urlValue = website.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)[0];
+					string[] urlParts = website.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+					string urlValue = urlParts.Length > 0 ? urlParts[0] : string.Empty;
 					cardBuilder.AddField(StringModel.GetString("url_field"), urlValue, "website");
 					// Unescape '•' because on PC each note is on a separate line
 					string notes = s10Fields.Length > NOTES_INDEX ? s10Fields[NOTES_INDEX].Replace(EOL, '\n') : null;
