@@ -308,7 +308,8 @@ namespace TallaTec.Models
         	int newId = 0;
         	Model.Instance.ExecuteTransaction(new Model.Transaction(() =>
             {
-                CurrentCardId = Model.Instance.MergeCards(cards);
+                newId = Model.Instance.MergeCards(cards);
+                CurrentCardId = newId;
                 return true;
             }));
             return newId;
