@@ -77,9 +77,10 @@ namespace TallaTec.Models
             D.Func(path);
             D.Assert(!ProtectedString.IsNullOrEmpty(password));
 
+            string tempFile = null;
             try
             {
-                var tempFile = Path.GetTempFileName();
+                tempFile = Path.GetTempFileName();
                 using (var outputStream = File.OpenWrite(tempFile))
                 using (CryptoStream cryptoStream = DatabaseCipher.GetEncryptStream(outputStream, password))
                 using (ZlibStream zlibStream = new ZlibStream(cryptoStream, CompressionMode.Compress))
@@ -95,6 +96,11 @@ namespace TallaTec.Models
             catch (Exception e)
             {
                 D.Error(e);
+                if (tempFile != null)
+                {
+                    try { File.Delete(tempFile); }
+                    catch (Exception) { }
+                }
                 return false;
             }
         }
