@@ -324,7 +324,7 @@ namespace TallaTec.Models
                     }
 
                     SetModified();
-                    Builder.SetUseWebsiteIcon();
+                    Builder.SetUseWebsiteIcon(value);
                     NotifyPropertyChanged(CARD_PROPERTY);
                 }
             }
