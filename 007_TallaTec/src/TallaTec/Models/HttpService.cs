@@ -105,6 +105,7 @@ namespace TallaTec.Models
 
                 RNGCryptoServiceProvider gen = new RNGCryptoServiceProvider();
                 gen.GetBytes(buffer);
+                gen.Dispose();
 
                 Value = Convert.ToBase64String(buffer);
             }
@@ -322,11 +323,14 @@ namespace TallaTec.Models
 
             string tokenValue = DecryptString(request.token, aes);
 
-            foreach (Token token in _tokens)
+            lock (_tokens)
             {
-                if (token.Value == tokenValue)
+                foreach (Token token in _tokens)
                 {
-                    return ignoreExpired ? (!token.IsExpired()) : true;
+                    if (token.Value == tokenValue)
+                    {
+                        return ignoreExpired ? (!token.IsExpired()) : true;
+                    }
                 }
             }
 
@@ -478,7 +482,10 @@ namespace TallaTec.Models
                 response.success = true;
 
                 var newToken = new Token(request.expiresin);
-                _tokens.Add(newToken);
+                lock (_tokens)
+                {
+                    _tokens.Add(newToken);
+                }
                 response.token = EncryptString(newToken.Value, aes);
             }
             else
