@@ -91,7 +91,7 @@ namespace TallaTec.Models
             var lastCompletion = Settings.Default.LastSyncCompletion;
 
             return error != 0 && lastCompletion != default(DateTime)
-                              && (DateTime.UtcNow - lastCompletion).TotalDays >= WARN_OUT_OF_SYNC_DAYS;
+                              && (DateTime.Now - lastCompletion).TotalDays >= WARN_OUT_OF_SYNC_DAYS;
         }
 
         private abstract class SyncTask : DatabaseService.Task
