@@ -76,7 +76,9 @@ namespace TallaTec.Models {
                 try {
                     var compressed = ZlibStream.CompressBuffer(data);
                     _element.Value = Convert.ToBase64String(compressed);
-                } catch (Exception) { }
+                } catch (Exception e) {
+                    D.Error(e);
+                }
                 
                 return this;
             }
