@@ -58,7 +58,11 @@ namespace TallaTec.Models {
             public Builder SetData(byte[] data) {
                 try {
                     _element.Value = Convert.ToBase64String(data);
-                } catch (Exception) { }
+                } catch (Exception e) {
+                    D.Error(e);
+
+                    throw;
+                }
 
                 return this;
             }
