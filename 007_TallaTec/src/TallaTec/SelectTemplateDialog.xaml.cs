@@ -109,6 +109,7 @@ namespace TallaTec
             if (Templates.Count > 0)
             {
                 SelectedTemplate = Templates[0];
+                NotifyPropertyChanged(nameof(SelectedTemplate));
             }
         }
 
