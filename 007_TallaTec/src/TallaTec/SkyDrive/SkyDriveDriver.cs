@@ -213,6 +213,7 @@ namespace TallaTec.SkyDrive
 					if (operation.Stream != null)
 					{
 						var buffer = new byte[1024*32];
+						using (operation.Stream)
 						using (var ms = new MemoryStream())
 						{
 							while (true)
