@@ -11,7 +11,7 @@ namespace TallaTec.Support
             {
                 var dir = Path.GetDirectoryName(path);
 
-                if (!Directory.Exists(dir)) {
+                if (!string.IsNullOrEmpty(dir) && !Directory.Exists(dir)) {
                     Directory.CreateDirectory(dir);
                 }
 
