@@ -21,7 +21,10 @@ namespace TallaTec.Support
             if (string.IsNullOrEmpty(searchText))
             {
                 var regularRun = GenerateRun(text, foreground, background);
-                inlines.Add(regularRun);
+                if (regularRun != null)
+                {
+                    inlines.Add(regularRun);
+                }
                 return;
             }
 
