@@ -20,7 +20,9 @@ namespace TallaTec.Support
                 return text;
             }
 
-            if (text.IsNormalized(NormalizationForm.FormD))
+            if (text.IsNormalized(NormalizationForm.FormD) &&
+                !System.Linq.Enumerable.Any(text, ch => System.Globalization.CharUnicodeInfo.GetUnicodeCategory(ch) ==
+                    System.Globalization.UnicodeCategory.NonSpacingMark))
             {
                 return text;
             }
