@@ -739,10 +739,13 @@ namespace TallaTec.Ui
         private void OnAddButtonClick(object sender, RoutedEventArgs e)
         {
             _addPopup.IsOpen = true;
-            _addPopup.Closed += delegate
-            {
-                _addButton.IsChecked = false;
-            };
+            _addPopup.Closed -= OnAddPopupClosed;
+            _addPopup.Closed += OnAddPopupClosed;
+        }
+
+        private void OnAddPopupClosed(object sender, EventArgs e)
+        {
+            _addButton.IsChecked = false;
         }
 
         private void OnPopupButtonClick(object sender, RoutedEventArgs e)
