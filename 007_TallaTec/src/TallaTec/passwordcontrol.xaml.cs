@@ -30,11 +30,11 @@ namespace TallaTec
         /// Picks the box by its actual visibility rather than by IsShowPassword, so it follows
         /// whatever SetLayout last applied.
         /// </summary>
-        public ProtectedString Password => _textBox.IsVisible
+        public ProtectedString Password => _textBox.Visibility == Visibility.Visible
             ? ProtectedString.FromString(_textBox.Text)
             : ProtectedString.FromSecureString(_passwordBox.SecurePassword);
 
-        public string PlainPassword => _textBox.IsVisible ? _textBox.Text : _passwordBox.Password;
+        public string PlainPassword => _textBox.Visibility == Visibility.Visible ? _textBox.Text : _passwordBox.Password;
 
         public PasswordControl()
         {
