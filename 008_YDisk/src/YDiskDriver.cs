@@ -104,7 +104,7 @@ namespace YDisk
 
         private static string GetIdentifier(string wmiClass, string wmiProperty, string wmiMustBeTrue)
         {
-            string result = "";
+            string result = null;
             ManagementClass mc = new ManagementClass(wmiClass);
             ManagementObjectCollection moc = mc.GetInstances();
             foreach (ManagementObject mo in moc)
@@ -112,7 +112,7 @@ namespace YDisk
                 if (mo[wmiMustBeTrue].ToString() == "True")
                 {
                     //Only get the first one
-                    if (result == "")
+                    if (result == null)
                     {
                         try
                         {
@@ -274,6 +274,7 @@ namespace YDisk
                 _client.GetListCompleted += OnGetListCompleteded;
                 _client.GetListAsync(HOME_FOLDER);
                 _semaphore.WaitOne();
+                _semaphore.Close();
                 _client.GetListCompleted -= OnGetListCompleteded;
                 HandleException(_result.Error);
                 DiskItemInfo file = null;
@@ -321,6 +322,7 @@ namespace YDisk
                 {
                     _client.DownloadFileAsync(GetRemoteFileName(fileName), ms, (IProgress)this, OnDownloadCompleted);
                     _semaphore.WaitOne();
+                    _semaphore.Close();
                     HandleException(_result.Error);
                     return ms.ToArray();
                 }
@@ -356,6 +358,7 @@ namespace YDisk
                 Logger.Func();
                 _client.UploadFileAsync(GetRemoteFileName(fileName), new MemoryStream(data), (IProgress)this, OnUploadCompleted);
                 _semaphore.WaitOne();
+                _semaphore.Close();
                 HandleException(_result.Error);
             }
 
