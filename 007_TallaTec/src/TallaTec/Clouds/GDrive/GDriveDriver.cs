@@ -362,7 +362,10 @@ namespace TallaTec.Clouds.GDrive
             // returned revision.
             var request = _service.Files.Update(null, file.Id, new MemoryStream(data), CONTENT_TYPE);
             request.Fields = FILE_ATTRIBUTES;
-            request.Upload();
+            var progress = request.Upload();
+            if (progress.Status == UploadStatus.Failed && progress.Exception != null) {
+                throw progress.Exception;
+            }
             file = request.ResponseBody;
             if (file != null) {
                 return GetFileRevision(file);
@@ -384,7 +387,10 @@ namespace TallaTec.Clouds.GDrive
 
             var request = _service.Files.Create(file, new MemoryStream(data), CONTENT_TYPE);
             request.Fields = FILE_ATTRIBUTES;
-            request.Upload();
+            var progress = request.Upload();
+            if (progress.Status == UploadStatus.Failed && progress.Exception != null) {
+                throw progress.Exception;
+            }
             file = request.ResponseBody;
             if (file != null) {
                 return GetFileRevision(file);
