@@ -262,10 +262,11 @@ namespace TallaTec.Database
             D.Assert(!ProtectedString.IsNullOrEmpty(password));
 
             var path = GetPath(fileName);
+            string tmpFileName = null;
             try
             {
                 // do this weird thing to write all the file at once
-                var tmpFileName = Path.GetTempFileName();
+                tmpFileName = Path.GetTempFileName();
                 using (var outputStream = File.OpenWrite(tmpFileName))
                 using (var cs = DatabaseCipher.GetEncryptStream(outputStream, password))
                 using (var zlib = new ZlibStream(cs, CompressionMode.Compress))
@@ -283,6 +284,11 @@ namespace TallaTec.Database
             catch (Exception e)
             {
                 D.Error(e);
+                if (tmpFileName != null)
+                {
+                    try { File.Delete(tmpFileName); }
+                    catch (Exception) { }
+                }
             }
 
             return false;
