@@ -99,8 +99,9 @@ namespace TallaTec.Database.Xml
                     var compressed = ZlibStream.CompressBuffer(data);
                     _element.Value = Convert.ToBase64String(compressed);
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
+                    D.Error(e);
                 }
 
                 return this;
