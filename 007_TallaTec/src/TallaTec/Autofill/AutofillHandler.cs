@@ -104,7 +104,10 @@ namespace TallaTec.Autofill
         {
             D.Func();
             
-            _tokens.Clear();
+            lock (_tokens)
+            {
+                _tokens.Clear();
+            }
         }
 
         public void EraseData()
@@ -112,7 +115,10 @@ namespace TallaTec.Autofill
             D.Func();
             
             _ignoreList.Reset();
-            _tokens.Clear();
+            lock (_tokens)
+            {
+                _tokens.Clear();
+            }
         }
 
         public void IgnoreUrl(string url)
@@ -179,11 +185,14 @@ namespace TallaTec.Autofill
             var requestToken = AutofillCipher.DecryptString(request.token, aes);
             D.Print("Token: requestToken");
 
-            foreach (var token in _tokens)
+            lock (_tokens)
             {
-                if (token.Value == requestToken)
+                foreach (var token in _tokens)
                 {
-                    return !ignoreExpired || !token.IsExpired();
+                    if (token.Value == requestToken)
+                    {
+                        return !ignoreExpired || !token.IsExpired();
+                    }
                 }
             }
 
@@ -306,7 +315,10 @@ namespace TallaTec.Autofill
                 if (_authorizationResult.Value == true)
                 {
                     var token = new AutofillToken(Properties.Settings.Default.AskPassword);
-                    _tokens.Add(token);
+                    lock (_tokens)
+                    {
+                        _tokens.Add(token);
+                    }
                     response.token = AutofillCipher.EncryptString(token.Value, aes);
                     D.Print("New token");
                     _authorizationResult.Value = false;
@@ -333,7 +345,10 @@ namespace TallaTec.Autofill
                 response.success = true;
 
                 var token = new AutofillToken(Properties.Settings.Default.AskPassword);
-                _tokens.Add(token);
+                lock (_tokens)
+                {
+                    _tokens.Add(token);
+                }
                 response.token = AutofillCipher.EncryptString(token.Value, aes);
             }
             else
@@ -406,7 +421,10 @@ namespace TallaTec.Autofill
                 response.success = true;
 
                 var token = new AutofillToken(Properties.Settings.Default.AskPassword);
-                _tokens.Add(token);
+                lock (_tokens)
+                {
+                    _tokens.Add(token);
+                }
                 response.token = AutofillCipher.EncryptString(token.Value, aes);
             }
             else
