@@ -104,8 +104,8 @@ namespace TallaTec.YDisk
 	    }
 
 	    /// <summary>
-	    /// Uses the MAC address of the first IP-enabled adapter. The Guid fallback applies only
-	    /// when the query throws; an empty string from GetIdentifier is passed through as it is.
+	    /// Uses the MAC address of the first IP-enabled adapter. The Guid fallback applies when the
+	    /// query throws or finds no adapter.
 	    /// </summary>
 	    string GetDeviceId()
 	    {
@@ -121,7 +121,7 @@ namespace TallaTec.YDisk
 	            D.Error(e);
 	        }
 
-	        if (id == null)
+	        if (string.IsNullOrEmpty(id))
 	            id = new Guid().ToString();
 
             return id;
