@@ -340,6 +340,7 @@ namespace TallaTec.YDisk
 	            _client.GetListCompleted += OnGetListCompleteded;
 	            _client.GetListAsync(HOME_FOLDER);
 	            _semaphore.WaitOne();
+	            _semaphore.Close();
 	            _client.GetListCompleted -= OnGetListCompleteded;
 
 	            HandleException(_result.Error);
@@ -385,6 +386,7 @@ namespace TallaTec.YDisk
                     // semaphore.
                     _client.DownloadFileAsync(GetRemoteFileName(fileName), stream, this, OnDownloadCompleted);
                     _semaphore.WaitOne();
+                    _semaphore.Close();
                     HandleException(_result.Error);
 
                     // ToArray copies only the written length, not the stream's larger internal
@@ -426,6 +428,7 @@ namespace TallaTec.YDisk
                 // returns only after OnUploadCompleted has fired.
                 _client.UploadFileAsync(GetRemoteFileName(fileName), new MemoryStream(data), this, OnUploadCompleted);                            
 	            _semaphore.WaitOne();				
+	            _semaphore.Close();
 	            HandleException(_result.Error);
 	        }
 
