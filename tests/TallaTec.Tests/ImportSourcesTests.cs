@@ -63,6 +63,10 @@ namespace TallaTec.Tests
         [InlineData("Trend Micro Password Manager", "Name,URL,Username,Password,Note\nCloud,https://cloud.example.com,jan,pw10,\n", new[]
             {"Cloud [] website=https://cloud.example.com, login=jan, password=pw10"})]
         [InlineData("The Vault", "\"Visible,Wifi\",\"Key: abc\",Home\n", new[] {"Wifi [Home] #Key: abc (note)"})]
+        [InlineData("eWallet", "Category: Web\nCard Bank\nUser Name: ann\n\nCard Mail\nUser Name: bob", new[]
+            {"Bank [Web] login=ann", "Mail [Web] login=bob"})]
+        [InlineData("S10 Password Vault", "Home\\Router\tadmin\tpw13\t\t\tBasement\n", new[]
+            {"Router [Home] login=admin, password=pw13, website= #Basement"})]
         [InlineData("WinAuth", "otpauth://totp/GitHub:lea%40example.com?secret=JBSWY3DPEHPK3PXP&issuer=GitHub\n", new[]
             {"GitHub [] login=lea@example.com, one_time_password=otpauth://totp/GitHub:lea%40example.com?secret=JBSWY3DPEHPK3PXP&issuer=GitHub"})]
         public void EachSourceGivesTheCardsAndLabelsOfItsExport(string source, string export, string[] cards)
