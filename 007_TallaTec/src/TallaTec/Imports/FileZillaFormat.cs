@@ -1,54 +1,81 @@
-using TallaTec.Database.Xml;
+using System.Windows;
 using TallaTec.Support;
-using System;
 using System.Xml.Serialization;
+using System.IO;
+using TallaTec.Database.Xml;
+using System;
+using TallaTec.Strings;
 
 namespace TallaTec.Imports
 {
-    [XmlRoot("FileZilla3")]
-    public sealed class FileZillaRoot
+    public class FileZillaFormat : ImportFormat
     {
-        public FileZillaFolder Servers { get; set; }
-    }
+        private const string NAME = "FileZilla";
 
-    public sealed class FileZillaFolder
-    {
-        [XmlElement("Folder")]
-        public FileZillaFolder[] Folders { get; set; }
+        private const string DEFAULT_EXT = ".xml";
 
-        [XmlElement("Server")]
-        public FileZillaServer[] Servers { get; set; }
-    }
+        private const string EXPORT_INSTRUCTION =
+@"- Start FileZilla app on your computer
+- Select 'File' > 'Site Manager...' in the menu
+- Right-click on 'My Sites' in the tree view and select 'Export'
+- Save the resulting XML file";
 
-    public sealed class FileZillaServer
-    {
-        public string Host { get; set; }
-        public string Port { get; set; }
-        public string User { get; set; }
+        public override string Name => NAME;
 
-        [XmlElement("Pass")]
-        public FileZillaPass PassElement { get; set; }
+        public override string DefaultExt => DEFAULT_EXT;
 
-        public string Comments { get; set; }
-        public string LocalDir { get; set; }
-        public string RemoteDir { get; set; }
-        public string Name { get; set; }
+        public override string ExportInstruction => EXPORT_INSTRUCTION;
 
-        [XmlIgnore]
-        public string Pass => PassElement?.Text;
-    }
+        public override void Convert(XDatabase database, Stream stream)
+        {
+            D.Func();
+            var serializer = new XmlSerializer(typeof(FileZillaRoot));
+            var fzRoot = (FileZillaRoot)serializer.Deserialize(stream);
+            AddFolder(database, fzRoot.Servers);
+        }
 
-    /// <summary>FileZilla 3 writes the password base64-encoded, saying so in the encoding attribute.</summary>
-    public sealed class FileZillaPass
-    {
-        [XmlAttribute("encoding")]
-        public string Encoding { get; set; }
+        private void AddFolder(XDatabase database, FileZillaFolder fzFolder)
+        {
+            D.Func();
+            if (fzFolder != null)
+            {
+                if (fzFolder.Folders != null)
+                {
+                    foreach (var subFocer in fzFolder.Folders)
+                    {
+                        AddFolder(database, subFocer);
+                    }
+                }
 
-        [XmlText]
-        public string Value { get; set; }
+                if (fzFolder.Servers != null)
+                {
+                    foreach (var fzServer in fzFolder.Servers)
+                    {
+                        AddCard(database, fzServer);
+                    }
+                }
+            }
+        }
 
-        public string Text => Encoding == "base64" && Value != null
-            ? System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(Value))
-            : Value;
+        private void AddCard(XDatabase database, FileZillaServer fzServer)
+        {
+            D.Func();
+            if (fzServer != null)
+            {
+                var builder = new XCard.Builder().
+                    SetTitle(fzServer.Name).
+                    SetNotes(fzServer.Comments).
+                    SetSymbol(@"server");
+
+                builder.AddField(@"Host", fzServer.Host, @"website");
+                builder.AddField(@"Port", fzServer.Port, @"text");
+                builder.AddField(@"User", fzServer.User, @"login");
+                builder.AddField(@"Password", fzServer.Pass, @"password");
+                builder.AddField(@"Local dir", fzServer.LocalDir, @"text");
+                builder.AddField(@"Remote dir", fzServer.RemoteDir, @"text");
+
+                AddToDatabase(database, builder.Build());
+            }
+        }
     }
 }
