@@ -91,7 +91,7 @@ namespace TallaTec.Tests
             ChooseCloud(db);
             Sync(db);
 
-            db.DeleteMelviZa();
+            db.DeleteCloudDatabase();
             Flush(NAME);
             Assert.Null(CloudCopy(FILE));
             Assert.Null(db.Cloud.CloudFileRevision);

@@ -8,7 +8,7 @@ namespace TallaTec.Database
 {
     public static class DatabaseSynchronizer
     {
-        public static void DeleteMelviZa(DatabaseModel databaseModel)
+        public static void DeleteCloudDatabase(DatabaseModel databaseModel)
         {
             D.Func();
 

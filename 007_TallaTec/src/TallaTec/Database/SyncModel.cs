@@ -201,11 +201,11 @@ namespace TallaTec.Database
             DatabaseService.Instance.PostTask(new SyncTasks.RestoreFromCloudTask(Name));
         }
 
-        public void DeleteMelviZa()
+        public void DeleteCloudDatabase()
         {
             D.Func();
 
-            DatabaseService.Instance.PostTask(new SyncTasks.DeleteMelviZaTask(Name));
+            DatabaseService.Instance.PostTask(new SyncTasks.DeleteCloudDatabaseTask(Name));
         }
 
         public void SyncDatabase()

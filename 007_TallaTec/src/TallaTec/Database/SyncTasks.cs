@@ -158,9 +158,9 @@ namespace TallaTec.Database
             private const int SYNC_DELAY = 60000;
         }
 
-        public class DeleteMelviZaTask : SyncTask
+        public class DeleteCloudDatabaseTask : SyncTask
         {
-            public DeleteMelviZaTask(string databaseName) : base(databaseName)
+            public DeleteCloudDatabaseTask(string databaseName) : base(databaseName)
             {
             }
 
@@ -168,7 +168,7 @@ namespace TallaTec.Database
             protected override void Sync(DatabaseModel databaseModel)
             {
                 D.Func();
-                DatabaseSynchronizer.DeleteMelviZa(databaseModel);
+                DatabaseSynchronizer.DeleteCloudDatabase(databaseModel);
             }
         }
     }
