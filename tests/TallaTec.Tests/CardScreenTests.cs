@@ -11,7 +11,7 @@ using static TallaTec.Tests.ProgramFixture;
 
 namespace TallaTec.Tests
 {
-    /// <summary>The model rules under the card and label screens (issue 12).</summary>
+    /// <summary>The model rules under the card and label screens.</summary>
     [Collection("Program")]
     public class CardScreenTests
     {
