@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Text;
 using System.Windows;
 using System.Windows.Controls;
@@ -21,7 +22,7 @@ namespace TallaTec.Support
             }
 
             if (text.IsNormalized(NormalizationForm.FormD) &&
-                !System.Linq.Enumerable.Any(text, ch => System.Globalization.CharUnicodeInfo.GetUnicodeCategory(ch) ==
+                !text.Any(ch => System.Globalization.CharUnicodeInfo.GetUnicodeCategory(ch) ==
                     System.Globalization.UnicodeCategory.NonSpacingMark))
             {
                 return text;
