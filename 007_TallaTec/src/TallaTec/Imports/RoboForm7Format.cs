@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using HtmlAgilityKit = HtmlAgilityPack;
+using HtmlAgilityPack;
 using TallaTec.Database.Xml;
 
 // ReSharper disable CheckNamespace
@@ -38,7 +38,7 @@ Note: Use the same steps to convert RoboForm identities and safenotes.";
         public override void Convert(XDatabase database, Stream stream)
         {
             D.Func();
-            var document = new HtmlAgilityKit.HtmlDocument();
+            var document = new HtmlDocument();
             document.Load(stream);
 
             // Logins first.
@@ -71,7 +71,7 @@ Note: Use the same steps to convert RoboForm identities and safenotes.";
             return new XCard.Builder();
         }
 
-        private bool ConvertIdentities(XDatabase database, HtmlAgilityKit.HtmlDocument document)
+        private bool ConvertIdentities(XDatabase database, HtmlDocument document)
         {
             D.Func();
             var first = true;
@@ -144,7 +144,7 @@ Note: Use the same steps to convert RoboForm identities and safenotes.";
             return false;
         }
 
-        private void ConvertSafenotes(XDatabase database, HtmlAgilityKit.HtmlDocument document)
+        private void ConvertSafenotes(XDatabase database, HtmlDocument document)
         {
             D.Func();
             var nodes = document.DocumentNode.SelectNodes("/html/body/div/div/table/tbody/tr/td");
@@ -181,7 +181,7 @@ Note: Use the same steps to convert RoboForm identities and safenotes.";
             }
         }
 
-        private bool ConvertLogins(XDatabase database, HtmlAgilityKit.HtmlDocument document)
+        private bool ConvertLogins(XDatabase database, HtmlDocument document)
         {
             D.Func();
             var first = true;
