@@ -13,7 +13,6 @@ using Google.Apis.Drive.v3;
 using Google.Apis.Drive.v3.Data;
 using Google.Apis.Services;
 using Google.Apis.Upload;
-using IOP = System.IO.Path;
 using IO = System.IO;
 using TallaTec.Database;
 using TallaTec.Properties;

@@ -9,11 +9,11 @@ using TallaTec.Database;
 using TallaTec.Support;
 using System.Threading.Tasks;
 using IO = System.IO;
-using IUDS = Google.Apis.Util.Store.IDataStore;
+using Google.Apis.Util.Store;
 
 namespace TallaTec.Clouds.GDrive
 {
-    class GDriveStore : IUDS
+    class GDriveStore : IDataStore
     {
         private DatabaseConfig _config;
 
