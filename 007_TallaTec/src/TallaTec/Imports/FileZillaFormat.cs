@@ -41,9 +41,9 @@ namespace TallaTec.Imports
             {
                 if (fzFolder.Folders != null)
                 {
-                    foreach (var subFocer in fzFolder.Folders)
+                    foreach (var subFolder in fzFolder.Folders)
                     {
-                        AddFolder(database, subFocer);
+                        AddFolder(database, subFolder);
                     }
                 }
 

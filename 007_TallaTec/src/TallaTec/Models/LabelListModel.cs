@@ -110,7 +110,7 @@ namespace TallaTec.Models
 
 
       // lets remember position of current label in list
-      var curLagelIndex = Labels.FindIndex(label => label.Id == CurrentLabelId);
+      var currentLabelIndex = Labels.FindIndex(label => label.Id == CurrentLabelId);
 
       // lets update list
       Labels = newLabels;
@@ -123,16 +123,16 @@ namespace TallaTec.Models
         isCurrentLabelWasDeleted = true;
 
 
-        // lets select label in position curLagelIndex or last available if current was last
-        if (curLagelIndex >= Labels.Count)
+        // lets select label in position currentLabelIndex or last available if current was last
+        if (currentLabelIndex >= Labels.Count)
         {
-          curLagelIndex = Labels.Count - 1;
+          currentLabelIndex = Labels.Count - 1;
         }
 
         // if selection available
-        if (curLagelIndex >= 0 && curLagelIndex < Labels.Count)
+        if (currentLabelIndex >= 0 && currentLabelIndex < Labels.Count)
         {
-          CurrentLabelId = Labels.ElementAt(curLagelIndex).Id;
+          CurrentLabelId = Labels.ElementAt(currentLabelIndex).Id;
         }
         else
         {
