@@ -58,7 +58,7 @@ namespace Dropbox.Api
             Users = new UsersRoutes(this);
         }
 
-        public DropboxClient(string oauth2RefreshToken, string appKey, DropboxClientConfig config) : this((string) null, config)
+        public DropboxClient(string oauth2RefreshToken, string appKey, DropboxClientConfig config) : this(null, config)
         {
             _refreshToken = oauth2RefreshToken;
             _appKey = appKey;

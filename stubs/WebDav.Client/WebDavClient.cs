@@ -132,7 +132,7 @@ namespace WebDav
                         var modified = (string) props.FirstOrDefault(p => p.Name == Dav + "getlastmodified");
                         DateTime date;
                         resources.Add(new WebDavResource(Uri.UnescapeDataString((string) item.Element(Dav + "href") ?? ""), etag,
-                            DateTime.TryParse(modified, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal, out date) ? date : (DateTime?) null));
+                            DateTime.TryParse(modified, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal, out date) ? date : null));
                     }
                 }
                 return new PropfindResponse((int) response.StatusCode, response.ReasonPhrase, resources);

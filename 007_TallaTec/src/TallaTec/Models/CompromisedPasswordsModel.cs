@@ -121,7 +121,7 @@ namespace TallaTec.Models
                         {
                             found.Add(hashes[i]);
                         }
-                        NotifyUtils.Async(CheckPasswordsProgress, (long) i + 1, (long) hashes.Count);
+                        NotifyUtils.Async(CheckPasswordsProgress, i + 1, hashes.Count);
                     }
                 }
 
@@ -129,7 +129,7 @@ namespace TallaTec.Models
                 FileUtils.SaveFile(DatabaseUtils.GetPath(FILE_NAME), ProtectedData.Protect(
                     Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(_data)), null, DataProtectionScope.CurrentUser));
                 _cancel = null;
-                NotifyUtils.Async(CheckPasswordsCompleted, (long) found.Count);
+                NotifyUtils.Async(CheckPasswordsCompleted, found.Count);
                 NotifyUtils.Async(DataUpdated);
                 DatabaseManager.AllModelsProxy.NotifyUpdate();
             }
