@@ -153,7 +153,7 @@ namespace TallaTec.Tests
         public void NortonIdentitySafeSitesAndSecureNotes()
         {
             var model = Import("NortonIdentitySafeFormat", "export.csv",
-                "url,username,password,name,grouping,extra\r\nhttps://bank.example,ann,pw,Bank,Money,\r\nhttp://sn,,,Door,Home,1234\r\n", Encoding.UTF32);
+                "url,username,password,name,grouping,extra\r\nhttps://bank.example,ann,pw,Bank,Money,\r\nhttp://sn,,,Door,Home,1234\r\n");
 
             Assert.Equal(new[]
             {

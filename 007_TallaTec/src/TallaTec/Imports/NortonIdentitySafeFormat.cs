@@ -34,7 +34,7 @@ namespace TallaTec.Imports
         public override void Convert(XDatabase database, Stream stream)
         {
             D.Func();
-            using (TextFieldParser parser = new TextFieldParser(new StreamReader(stream, Encoding.UTF32)))
+            using (TextFieldParser parser = new TextFieldParser(new StreamReader(stream, Encoding.UTF8)))
             {
                 parser.TextFieldType = FieldType.Delimited;
                 parser.Delimiters = new String[] { "," };
