@@ -70,28 +70,33 @@ namespace TallaTec.Models
             {
                 D.Func();
 
-                try
+                // A step that fails is logged, and the steps after it still run.
+                foreach (var erase in new Action[]
                 {
-                    DatabaseManager.Instance.EraseData();
-                    WebsiteIconModel.Instance.EraseData();
+                    () => DatabaseManager.Instance.EraseData(),
+                    () => WebsiteIconModel.Instance.EraseData(),
 
-                    UnlockModel.EraseData();
-                    AutofillService.Instance.EraseData();
-                    LogModel.Instance.EraseData();
-                    RecentModel.Instance.EraseData();
-                    PasswordGenerator.Instance.EraseData();
-                    CompromisedPasswordsModel.Instance.EraseData();
-                    SetupModel.Instance.EraseData();
-                    OptionsModel.Instance.EraseData();
-                }
-                catch (Exception e)
+                    () => UnlockModel.EraseData(),
+                    () => AutofillService.Instance.EraseData(),
+                    () => LogModel.Instance.EraseData(),
+                    () => RecentModel.Instance.EraseData(),
+                    () => PasswordGenerator.Instance.EraseData(),
+                    () => CompromisedPasswordsModel.Instance.EraseData(),
+                    () => SetupModel.Instance.EraseData(),
+                    () => OptionsModel.Instance.EraseData()
+                })
                 {
-                    D.Error(e);
+                    try
+                    {
+                        erase();
+                    }
+                    catch (Exception e)
+                    {
+                        D.Error(e);
+                    }
                 }
-                finally
-                {
-                    OnEraseDataCompleted();
-                }
+
+                OnEraseDataCompleted();
             }
         }
 
