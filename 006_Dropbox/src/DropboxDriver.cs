@@ -207,8 +207,18 @@ namespace Dropbox
 		{
 			DebugLog.Func ( fileName );
 
+			// Outside the try, so an AUTHENTICATION_ERROR from the lookup is not rethrown as
+			// UNKNOWN_ERROR.
+			var rev = GetFileRevision ( fileName );
+
 			try
 			{
+				// A file changed elsewhere since the caller's revision is not overwritten.
+				if ( rev != null && rev != revision )
+				{
+					throw new Exception ( "Revisions do not match" );
+				}
+
 				var metaData = _client.UploadFile ( "/", fileName, data );
 
 				return metaData.Rev;
