@@ -45,7 +45,7 @@ namespace TallaTec.Models
 
                         if (password != null)
                         {
-                            accounts.Add(new WebAccount(card.Title, login, password));
+                            accounts.Add(new WebAccount(card.Title, login, password, card.OneTimePassword, card.HasStar, card.Id));
                         }
                     }
                 }
@@ -67,7 +67,7 @@ namespace TallaTec.Models
 
                             if (password != null)
                             {
-                                accounts.Add(new WebAccount(card.Title, login, password));
+                                accounts.Add(new WebAccount(card.Title, login, password, card.OneTimePassword, card.HasStar, card.Id));
                             }
                         }
                     }
